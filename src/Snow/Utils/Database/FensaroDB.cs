@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Snow.Utils.Database
+{    
+    public class FensaroDB
+    {
+        public FensaroDB()
+        {
+        }
+    }
+}
