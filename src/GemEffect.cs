@@ -7,7 +7,6 @@ using UnityEngine.UI;
 using DG.Tweening;
 using TMPro;
 using Snow.Main;
-using Snow.Extentions;
 
 public class GemEffect : Singleton<GemEffect> {
     [SerializeField] int fishCount;

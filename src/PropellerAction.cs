@@ -26,5 +26,9 @@ public class PropellerAction : Fensaro.SpecialAction
 
     private void Update()
     {
+        if (enableRotation)
+        {
+            propeller.transform.Rotate(rotationSpeed);
+        }
     }
 }

@@ -1,3 +1,4 @@
+using BestHTTP.Extensions;
 using CodeStage.AntiCheat.ObscuredTypes;
 using Snow.Utils;
 

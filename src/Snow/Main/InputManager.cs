@@ -88,7 +88,7 @@ namespace Snow.Main
                             case GameStauts.PLAYING:
                                 coroutine = StartCoroutine(GameManager.Instance.ReadyJump());
                                 break;
-                            case GameStauts.READY:
+                            case GameStauts.MAIN_MENU:
                                 pointerEvent.position = touch.position;
                                 var list = new System.Collections.Generic.List<RaycastResult>();
                                 graphicRaycaster.Raycast(pointerEvent, list);

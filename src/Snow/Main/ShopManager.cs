@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Networking;
 using CodeStage.AntiCheat.ObscuredTypes;
-using CodeStage.AntiCheat.Demo;
 
 namespace Snow.Main
 {

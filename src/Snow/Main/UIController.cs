@@ -441,7 +441,7 @@ namespace Snow.Main
                 else
                 {
                     // Any other hide type only turns the list off.
-                    bool flag3 = type == HideType.MAIN_MENU;
+                    bool flag3 = type == HideType.MAIN;
                     if (flag3)
                     {
                         base.StartCoroutine(this.ShowMainMenu(0f));

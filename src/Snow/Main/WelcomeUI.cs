@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using Snow.Utils;
 using UnityEngine;
 using UnityEngine.UI;
-using Snow.Main.Sound;
-using Snow.Main.Stage;
 using DG.Tweening;
 using UnityEngine.SceneManagement;
-using Snow.Main.Goods.Banner;
 using Snow.User;
 
 namespace Snow.Main

@@ -12,6 +12,14 @@ namespace Snow.User
     /// </summary>
     public class UserDataManager : Singleton<UserDataManager>
     {
+        /// <summary>
+        /// Values of _userData.loginType: NONE for a guest, 1 once the platform sign-in succeeded.
+        /// </summary>
+        public static class LoginType
+        {
+            public const int NONE = 0;
+        }
+
         public UserData _userData;
         public UpdateInfo _updateInfo;
         private readonly string REQ_TOKEN = "reqToken";

@@ -305,7 +305,7 @@ namespace Snow.Utils
             }
             else
             {
-                UIController.Instance.ShowPopUp(PopUpType.NETWORK_FAIL, (int num) =>
+                UIController.Instance.ShowPopUp(Snow.Main.PopUpType.NETWORK_FAIL, (int num) =>
                 {
                     UIController.Instance.HidePopUp();
                     return;

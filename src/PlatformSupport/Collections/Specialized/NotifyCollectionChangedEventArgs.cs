@@ -5,4 +5,8 @@ namespace PlatformSupport.Collections.Specialized
     /// event pattern.
     /// </summary>
     public delegate void NotifyCollectionChangedEventHandler(object sender, NotifyCollectionChangedEventArgs e);
+
+    public class NotifyCollectionChangedEventArgs : System.EventArgs
+    {
+    }
 }

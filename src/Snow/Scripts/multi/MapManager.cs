@@ -170,7 +170,7 @@ namespace Snow.Scripts.multi
         /// <summary>
         /// Generates count blocks. The first always has direction 0 and distance 0.
         /// </summary>
-        public static void MakeMap(int count)
+        public static List<BlockMap> MakeMap(int count)
         {
             var mapList = new List<BlockMap>(count);
 
@@ -231,6 +231,8 @@ namespace Snow.Scripts.multi
 
                 mapList.Add(info);
             }
+
+            return mapList;
         }
 
         /// <summary>

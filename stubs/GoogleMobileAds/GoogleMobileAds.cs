@@ -1,0 +1,120 @@
+// Stand-in for the Google Mobile Ads plug-in (an ad service, not rebuilt): a load succeeds on the
+// next frame; a shown rewarded video opens, starts, rewards and closes over the next frames; a
+// shown interstitial opens and closes.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace GoogleMobileAds.Api
+{
+    public static class MobileAds
+    {
+        public static string AppId { get; private set; }
+        public static void Initialize(string appId) { AppId = appId; }
+        public static void SetiOSAppPauseOnBackground(bool pause) { }
+    }
+
+    public class AdRequest
+    {
+        public List<string> TestDevices { get; } = new List<string>();
+        public class Builder
+        {
+            readonly AdRequest _request = new AdRequest();
+            public Builder AddTestDevice(string deviceId) { _request.TestDevices.Add(deviceId); return this; }
+            public AdRequest Build() => _request;
+        }
+    }
+
+    public class AdSize
+    {
+        public int Width { get; }
+        public int Height { get; }
+        AdSize(int width, int height) { Width = width; Height = height; }
+        public static readonly AdSize Banner = new AdSize(320, 50);
+    }
+
+    public enum AdPosition { Top, Bottom }
+
+    public class AdFailedToLoadEventArgs : EventArgs { public string Message { get; set; } }
+    public class Reward : EventArgs { public string Type { get; set; } public double Amount { get; set; } }
+
+    public class BannerView
+    {
+        /// <summary>Every banner made, newest last.</summary>
+        public static readonly List<BannerView> All = new List<BannerView>();
+        static BannerView() { Host.Resetting += () => All.Clear(); }
+
+        readonly AdSize _size;
+        public event EventHandler<EventArgs> OnAdLoaded, OnAdOpening, OnAdClosed, OnAdLeavingApplication;
+        public event EventHandler<AdFailedToLoadEventArgs> OnAdFailedToLoad;
+        public bool IsShowing { get; private set; }
+        public bool IsDestroyed { get; private set; }
+        public AdPosition Position { get; private set; }
+
+        public BannerView(string adUnitId, AdSize size, AdPosition position) { _size = size; Position = position; All.Add(this); }
+        public void LoadAd(AdRequest request) => Host.Post(() => { IsShowing = !IsDestroyed; OnAdLoaded?.Invoke(this, EventArgs.Empty); });
+        public void Show() { IsShowing = true; }
+        public void Hide() { IsShowing = false; }
+        public void Destroy() { IsShowing = false; IsDestroyed = true; }
+        public void SetPosition(AdPosition position) { Position = position; }
+        /// <summary>The banner's height in screen pixels, its size scaled to the screen width.</summary>
+        public float GetHeightInPixels() => _size.Height * Screen.width / 360f;
+    }
+
+    public class InterstitialAd
+    {
+        public static int ShownCount { get; private set; }
+        static InterstitialAd() { Host.Resetting += () => ShownCount = 0; }
+
+        bool _loaded;
+        public event EventHandler<EventArgs> OnAdLoaded, OnAdOpening, OnAdClosed, OnAdLeavingApplication;
+        public event EventHandler<AdFailedToLoadEventArgs> OnAdFailedToLoad;
+
+        public InterstitialAd(string adUnitId) { }
+        public void LoadAd(AdRequest request) => Host.Post(() => { _loaded = true; OnAdLoaded?.Invoke(this, EventArgs.Empty); });
+        public bool IsLoaded() => _loaded;
+        public void Show()
+        {
+            _loaded = false;
+            ShownCount++;
+            Host.Post(() => { OnAdOpening?.Invoke(this, EventArgs.Empty); Host.Post(() => OnAdClosed?.Invoke(this, EventArgs.Empty)); });
+        }
+        public void Destroy() { _loaded = false; }
+    }
+
+    public class RewardBasedVideoAd
+    {
+        static RewardBasedVideoAd _instance = new RewardBasedVideoAd();
+        static RewardBasedVideoAd() { Host.Resetting += () => _instance = new RewardBasedVideoAd(); }
+        public static RewardBasedVideoAd Instance => _instance;
+
+        bool _loaded;
+        public int ShownCount { get; private set; }
+        public event EventHandler<EventArgs> OnAdLoaded, OnAdOpening, OnAdStarted, OnAdClosed, OnAdLeavingApplication;
+        public event EventHandler<AdFailedToLoadEventArgs> OnAdFailedToLoad;
+        public event EventHandler<Reward> OnAdRewarded;
+
+        public void LoadAd(AdRequest request, string adUnitId) => Host.Post(() => { _loaded = true; OnAdLoaded?.Invoke(this, EventArgs.Empty); });
+        public bool IsLoaded() => _loaded;
+        public string getMediationAdapterClassName() => "stand-in";
+
+        public void Show()
+        {
+            _loaded = false;
+            ShownCount++;
+            Host.Post(() =>
+            {
+                OnAdOpening?.Invoke(this, EventArgs.Empty);
+                Host.Post(() =>
+                {
+                    OnAdStarted?.Invoke(this, EventArgs.Empty);
+                    Host.Post(() =>
+                    {
+                        OnAdRewarded?.Invoke(this, new Reward { Type = "reward", Amount = 1 });
+                        Host.Post(() => OnAdClosed?.Invoke(this, EventArgs.Empty));
+                    });
+                });
+            });
+        }
+    }
+}
