@@ -149,6 +149,7 @@ namespace UnityEngine
 
         static void Remap(Component c, Dictionary<Object, Object> map)
         {
+            if (c is UnityEngine.UI.Button b) b.Remap(map);
             foreach (FieldInfo f in Fields(c.GetType()))
             {
                 object v = f.GetValue(c);

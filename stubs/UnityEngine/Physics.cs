@@ -70,6 +70,7 @@ namespace UnityEngine
             foreach (Collider c in Colliders().Where(c => !c.isTrigger))
             {
                 var (min, max) = c.WorldBounds();
+                if (origin.x >= min.x && origin.x <= max.x && origin.y >= min.y && origin.y <= max.y && origin.z >= min.z && origin.z <= max.z) continue;
                 float tmin = 0, tmax = maxDistance;
                 bool miss = false;
                 for (int k = 0; k < 3 && !miss; k++)

@@ -22,8 +22,25 @@ namespace UnityEngine.Events
     public class UnityEvent
     {
         readonly List<UnityAction> _listeners = new List<UnityAction>();
+        List<(MonoBehaviour target, string method, object argument)> _persistent = new List<(MonoBehaviour, string, object)>();
+
         public void AddListener(UnityAction call) => _listeners.Add(call);
-        public void Invoke() { foreach (UnityAction a in _listeners.ToArray()) a(); }
+
+        /// <summary>A call stored with its target, as a scene stores one; a cloned object calls its own copy.</summary>
+        public void AddPersistentListener(MonoBehaviour target, string method, object argument = null) => _persistent.Add((target, method, argument));
+
+        public void Invoke()
+        {
+            foreach (var p in _persistent.ToArray()) Host.Call(p.target, p.method, p.argument == null ? null : new[] { p.argument });
+            foreach (UnityAction a in _listeners.ToArray()) a();
+        }
+
+        internal UnityEvent Remapped(Dictionary<Object, Object> map)
+        {
+            var copy = (UnityEvent)MemberwiseClone();
+            copy._persistent = _persistent.Select(p => (map.TryGetValue(p.target, out Object t) ? (MonoBehaviour)t : p.target, p.method, p.argument)).ToList();
+            return copy;
+        }
     }
 }
 
@@ -72,6 +89,8 @@ namespace UnityEngine.UI
     {
         public class ButtonClickedEvent : Events.UnityEvent { }
         public ButtonClickedEvent onClick { get; private set; } = new ButtonClickedEvent();
+
+        internal void Remap(Dictionary<Object, Object> map) { onClick = (ButtonClickedEvent)onClick.Remapped(map); }
 
         /// <summary>A press: the listeners run only while the button can be pressed.</summary>
         public void Press()

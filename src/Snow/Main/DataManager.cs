@@ -114,17 +114,17 @@ namespace Snow.Main
         {
             if (ObscuredPrefs.HasKey(HighScore))
             {
-                Singleton<GameManager>.Instance.GameData.highScore = ObscuredPrefs.GetInt(HighScore);
+                Singleton<GameManager>.Instance.GameData.highScore = ObscuredPrefs.GetLong(HighScore);
             }
 
             if (ObscuredPrefs.HasKey(RoundsPlayed))
             {
-                Singleton<GameManager>.Instance.GameData.roundsPlayed = ObscuredPrefs.GetInt(RoundsPlayed);
+                Singleton<GameManager>.Instance.GameData.roundsPlayed = ObscuredPrefs.GetLong(RoundsPlayed);
             }
 
             if (ObscuredPrefs.HasKey(GemCount))
             {
-                Singleton<GameManager>.Instance.GameData.gemCount = ObscuredPrefs.GetInt(GemCount);
+                Singleton<GameManager>.Instance.GameData.gemCount = ObscuredPrefs.GetLong(GemCount);
             }
             // With no saved choice, the first id from CharacterController is active.
             var id = ObscuredPrefs.HasKey(ActiveCharacterId) ? ObscuredPrefs.GetString(ActiveCharacterId) : Singleton<CharacterController>.Instance.PenguinIds[0];
