@@ -50,6 +50,8 @@ namespace Server
         public Dictionary<string, int> EggPacks = new Dictionary<string, int>();
         public List<Ad> Ads = new List<Ad>();
         public int FirstFishCount = 100;
+        /// <summary>A fish reward sent with the next login, then cleared; 0 sends none.</summary>
+        public int FishReward;
         /// <summary>Update info sent with every login; null sends none.</summary>
         public (bool enforce, string message, string link, string appVersion)? Update;
         /// <summary>Held before answering purchase/item this many times (to make a client time out).</summary>
@@ -219,6 +221,11 @@ namespace Server
             {
                 account.FirstLoginDone = true;
                 reward["firstFish"] = AesEncryptor.EncryptIV(tid + "~" + FirstFishCount, Iv);
+            }
+            if (FishReward > 0)
+            {
+                reward["fish"] = AesEncryptor.EncryptIV(tid + "~" + FishReward, Iv);
+                FishReward = 0;
             }
             var result = new Dictionary<string, object>
             {
