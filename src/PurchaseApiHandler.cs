@@ -86,7 +86,7 @@ public static class PurchaseApiHandler
 
                                       if (onPurchase != null)
                                       {
-                                          onPurchase(false);
+                                          onPurchase(true);
                                       }
 
                                       break;

@@ -57,6 +57,21 @@ namespace Tests
             Host.RunFor(1.5f);
         }
 
+        /// <summary>Jumps far past the blocks and waits for the continue screen's No thanks.</summary>
+        public static void Fall()
+        {
+            Jump(9);
+            Host.RunUntil(() => Active("NoThanksButton"), 5);
+        }
+
+        /// <summary>Falls and declines the continue, so the round is over.</summary>
+        public static void EndRound()
+        {
+            Fall();
+            Click("NoThanksButton");
+            Host.RunFor(1);
+        }
+
         /// <summary>The charge that lands the player on the next block's centre.</summary>
         public static float PowerToNext()
         {

@@ -31,7 +31,7 @@ namespace PathologicalGames
             if (t == null)
             {
                 t = Instantiate(prefab, position, rotation, parent ?? transform);
-                t.name = prefab.name + (_instances.Count + 1).ToString("000");
+                t.name = prefab.name + "(Clone)" + (_instances.Count + 1).ToString("000");
                 _instances.Add((prefab, t));
             }
             t.SetParent(parent ?? transform, false);

@@ -49,7 +49,8 @@ namespace Server
         public string PremiumCharacterId = "";
         public Dictionary<string, int> EggPacks = new Dictionary<string, int>();
         public List<Ad> Ads = new List<Ad>();
-        public int FirstFishCount = 100;
+        /// <summary>The first-fish reward count, as the text that follows the tid.</summary>
+        public string FirstFish = "100";
         /// <summary>A fish reward sent with the next login, then cleared; 0 sends none.</summary>
         public int FishReward;
         /// <summary>Update info sent with every login; null sends none.</summary>
@@ -88,6 +89,8 @@ namespace Server
         public string[] OwnedOf(string socialId) { lock (_lock) return _accounts.FirstOrDefault(a => a.SocialId == socialId)?.Owned?.ToArray(); }
         public int CouponsOf(string socialId) { lock (_lock) return _accounts.FirstOrDefault(a => a.SocialId == socialId)?.Coupons ?? 0; }
         public void SetCoupons(string socialId, int coupons) { lock (_lock) _accounts.First(a => a.SocialId == socialId).Coupons = coupons; }
+        /// <summary>Forgets an account's owned list, so the server asks the client for it again.</summary>
+        public void ForgetOwned(string socialId) { lock (_lock) _accounts.First(a => a.SocialId == socialId).Owned = null; }
 
         async Task Loop()
         {
@@ -220,7 +223,7 @@ namespace Server
             if (!account.FirstLoginDone)
             {
                 account.FirstLoginDone = true;
-                reward["firstFish"] = AesEncryptor.EncryptIV(tid + "~" + FirstFishCount, Iv);
+                reward["firstFish"] = AesEncryptor.EncryptIV(tid + "~" + FirstFish, Iv);
             }
             if (FishReward > 0)
             {
