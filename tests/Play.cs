@@ -51,10 +51,17 @@ namespace Tests
         public static void Jump(float power)
         {
             Host.Press(Program.PressPoint);
-            Host.Frame();
-            Host.RunUntil(() => BottleManager.Instance.JumpPower >= power - 0.05f, 10);
+            Charge(power);
             Host.Release();
             Host.RunFor(1.5f);
+        }
+
+        /// <summary>Runs frames of one fixed step each, so every frame adds one step of power, and
+        /// stops one step before power: the release frame adds the last.</summary>
+        public static void Charge(float power)
+        {
+            Host.Frame(0.02f);
+            Host.RunUntil(() => BottleManager.Instance.JumpPower >= power - 0.15f, 10, 0.02f);
         }
 
         /// <summary>Jumps far past the blocks and waits for the continue screen's No thanks.</summary>

@@ -113,15 +113,13 @@ namespace Tests
 
             // Pressing again within the quick window after a landing doubles the points
             Host.Press(Example.Program.PressPoint);
-            Host.Frame();
-            Host.RunUntil(() => BottleManager.Instance.JumpPower >= PowerToNext() + 0.25f, 5);
+            Charge(PowerToNext() + 0.3f);
             Host.Release();
             Host.Frame();
             Host.RunUntil(() => !Game.IsJumping, 5);
             Assert.Equal(7, Game.Score);
             Host.Press(Example.Program.PressPoint);
-            Host.Frame();
-            Host.RunUntil(() => BottleManager.Instance.JumpPower >= PowerToNext() - 0.05f, 5);
+            Charge(PowerToNext());
             Host.Release();
             Host.RunFor(1.5f);
             Assert.Equal(11, Game.Score);

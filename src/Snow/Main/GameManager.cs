@@ -488,7 +488,7 @@ namespace Snow.Main
         public void SetGameOver() {
             if (GameData.firstFishReward) {
                 GameData.firstFishReward = false;
-                DataManager.Instance.UpdateFirstFishReward(0);
+                DataManager.Instance.UpdateFirstFishReward(0, false);
                 // Keeps the welcome path to a single pass per session.
                 if (_showFirstBonus) {
                     return;
