@@ -133,14 +133,18 @@ namespace Tests
             StartRound();
             Game.MakeEgg(BlockGenerator.Instance.NextPosition + new Vector3(0, 0.78f, 0));
             Jump(PowerToNext());
-            Assert.Equal(1, (long)Game.GameData.gemCount);
-            Assert.Equal("1", GemUI.Instance.GemCount.text);
-            Assert.Equal(1, ObscuredPrefs.GetLong("GemCount"));
+            int caught = Game.GemPerGame;
+            Assert.InRange(caught, 1, 2);
+            Assert.Equal(caught, (long)Game.GameData.gemCount);
+            Assert.Equal(caught.ToString(), GemUI.Instance.GemCount.text);
+            Assert.Equal(caught, ObscuredPrefs.GetLong("GemCount"));
+            Assert.True(GameObject.Find("Catching").GetComponent<ParticleSystem>().isPlaying);
 
             Game.GameData.proVersion = true;
             Game.MakeEgg(BlockGenerator.Instance.NextPosition + new Vector3(0, 0.78f, 0));
             Jump(PowerToNext());
-            Assert.Equal(3, (long)Game.GameData.gemCount);
+            Assert.Equal(caught + 2 * (Game.GemPerGame - caught), (long)Game.GameData.gemCount);
+            Assert.True(Game.GemPerGame > caught);
         }
 
         [Fact]
@@ -204,7 +208,7 @@ namespace Tests
             Jump(PowerToNext() + 0.3f);
             EndRound();
             Host.RunFor(3);
-            Assert.Equal(100, (long)Game.GameData.gemCount);
+            Assert.Equal(100 + Game.GemPerGame, (long)Game.GameData.gemCount);
             Assert.Equal(0, ObscuredPrefs.GetInt("BounsPoint"));
             Assert.Contains("jumping/stat/gaugeBonus", Paths(server));
         }

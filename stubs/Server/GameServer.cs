@@ -200,7 +200,7 @@ namespace Server
                         if (EggPacks.TryGetValue(product ?? "", out int count))
                         {
                             user.Coupons += count;
-                            return Ok(new { characterGoods = user.Coupons, characterId = (string)null });
+                            return Ok(new { characterGoods = count, characterId = (string)null });
                         }
                         if (user.Owned != null && !user.Owned.Contains(PremiumCharacterId)) user.Owned.Add(PremiumCharacterId);
                         return Ok(new { characterGoods = user.Coupons, characterId = PremiumCharacterId });

@@ -98,7 +98,6 @@ namespace UnityEngine
         public static int GetInt(string key, int defaultValue = 0) => int.TryParse(GetString(key, null), out int v) ? v : defaultValue;
         public static void SetString(string key, string value) { Values()[key] = value ?? ""; Save(); }
         public static void SetInt(string key, int value) => SetString(key, value.ToString());
-        public static void DeleteKey(string key) { Values().Remove(key); Save(); }
         public static void Save()
         {
             Directory.CreateDirectory(Application.persistentDataPath);
