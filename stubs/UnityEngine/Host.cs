@@ -170,7 +170,7 @@ namespace UnityEngine
             var list = new List<FieldInfo>();
             for (Type x = t; x != null && x != typeof(Component); x = x.BaseType)
                 list.AddRange(x.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                    .Where(f => !typeof(Delegate).IsAssignableFrom(f.FieldType) && f.Name != "_parent"));
+                    .Where(f => !typeof(Delegate).IsAssignableFrom(f.FieldType) && f.DeclaringType != typeof(Transform)));
             return _fields[t] = list.ToArray();
         }
 
