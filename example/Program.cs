@@ -16,6 +16,8 @@ namespace Example
         /// <summary>Where a bare press lands: a spot no UI covers during play.</summary>
         public static readonly Vector2 PressPoint = new Vector2(540, 500);
 
+        static readonly string[] NotPanels = { "PerfectTextGO", "QuickTextGO", "SpinItImage", "ExitImage", "bannerBackground" };
+
         const string Usage = "lines: press | release | hold SECONDS | tap NAME | click NAME | alert BUTTON | key escape | wait SECONDS | state | quit";
 
         public static int Main(string[] args)
@@ -61,13 +63,13 @@ namespace Example
             switch (verb)
             {
                 case "press": Host.Press(PressPoint); Host.Frame(); return true;
-                case "release": Host.Release(); Host.RunFor(2f); return true;
+                case "release": Host.Release(); Host.RunFor(2.5f); return true;
                 case "hold":
                     if (!hasSeconds) return false;
                     Host.Press(PressPoint);
                     Host.RunFor(seconds);
                     Host.Release();
-                    Host.RunFor(2f);
+                    Host.RunFor(2.5f);
                     return true;
                 case "tap":
                     {
@@ -111,9 +113,8 @@ namespace Example
         {
             GameManager game = GameManager.Instance;
             if (game == null) return "[status] splash";
-            GameObject canvas = GameObject.Find("Canvas");
-            string panels = canvas == null ? "" : string.Join(",", Enumerable.Range(0, canvas.transform.childCount)
-                .Select(i => canvas.transform.GetChild(i).gameObject).Where(g => g.activeSelf && g.GetComponent<PathologicalGames.SpawnPool>() == null).Select(g => g.name));
+            string panels = string.Join(",", typeof(UIController).GetFields().Where(f => f.FieldType == typeof(GameObject) && !NotPanels.Contains(f.Name))
+                .Select(f => (GameObject)f.GetValue(UIController.Instance)).Where(g => g != null && g.activeSelf).Select(g => g.name));
             return $"[status] {game.GameStatus} score={game.Score} best={game.GameData.highScore} gems={game.GameData.gemCount} eggs={game.GameData.cupponCount} " +
                    $"pro={(bool)game.GameData.proVersion} panels={panels} alert={(Alert.Shown == null ? "-" : Alert.Shown.Message + " [" + string.Join("|", Alert.Shown.Buttons.Select(b => b.title)) + "]")}";
         }
