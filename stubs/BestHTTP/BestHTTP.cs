@@ -159,7 +159,6 @@ namespace BestHTTP.WebSocket
         public OnWebSocketClosedDelegate OnClosed;
         public OnWebSocketErrorDelegate OnError;
         public HTTPRequest InternalRequest { get; }
-        public bool IsOpen => _socket.State == WebSocketState.Open;
 
         public WebSocket(Uri uri)
         {

@@ -9,34 +9,30 @@ namespace GoogleMobileAds.Api
 {
     public static class MobileAds
     {
-        public static string AppId { get; private set; }
-        public static void Initialize(string appId) { AppId = appId; }
+        public static void Initialize(string appId) { }
         public static void SetiOSAppPauseOnBackground(bool pause) { }
     }
 
     public class AdRequest
     {
-        public List<string> TestDevices { get; } = new List<string>();
         public class Builder
         {
-            readonly AdRequest _request = new AdRequest();
-            public Builder AddTestDevice(string deviceId) { _request.TestDevices.Add(deviceId); return this; }
-            public AdRequest Build() => _request;
+            public Builder AddTestDevice(string deviceId) => this;
+            public AdRequest Build() => new AdRequest();
         }
     }
 
     public class AdSize
     {
-        public int Width { get; }
         public int Height { get; }
-        AdSize(int width, int height) { Width = width; Height = height; }
+        AdSize(int width, int height) { Height = height; }
         public static readonly AdSize Banner = new AdSize(320, 50);
     }
 
     public enum AdPosition { Top, Bottom }
 
     public class AdFailedToLoadEventArgs : EventArgs { public string Message { get; set; } }
-    public class Reward : EventArgs { public string Type { get; set; } public double Amount { get; set; } }
+    public class Reward : EventArgs { }
 
     public class BannerView
     {
@@ -110,7 +106,7 @@ namespace GoogleMobileAds.Api
                     OnAdStarted?.Invoke(this, EventArgs.Empty);
                     Host.Post(() =>
                     {
-                        OnAdRewarded?.Invoke(this, new Reward { Type = "reward", Amount = 1 });
+                        OnAdRewarded?.Invoke(this, new Reward());
                         Host.Post(() => OnAdClosed?.Invoke(this, EventArgs.Empty));
                     });
                 });

@@ -8,8 +8,7 @@ namespace GooglePlayGames
     {
         public static bool DebugLogEnabled { get; set; }
         public static PlayGamesPlatform Instance { get; } = new PlayGamesPlatform();
-        public static bool Activated { get; private set; }
-        public static PlayGamesPlatform Activate() { Activated = true; return Instance; }
+        public static PlayGamesPlatform Activate() => Instance;
         public void SignOut() { Social.SignOut(); }
     }
 }

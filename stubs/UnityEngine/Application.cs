@@ -56,7 +56,6 @@ namespace UnityEngine
     {
         public static bool Quiet { get; set; }
         public static void Log(object message) => Write(message?.ToString(), LogType.Log);
-        public static void LogWarning(object message) => Write(message?.ToString(), LogType.Warning);
         public static void LogError(object message) => Write(message?.ToString(), LogType.Error);
         public static void LogException(Exception e) => Write(e.GetType().Name + ": " + e.Message, LogType.Exception, e.StackTrace);
 

@@ -244,15 +244,6 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Sends OnApplicationPause(paused) to every active behaviour.</summary>
-        public static void Pause(bool paused)
-        {
-            foreach (GameObject go in Objects())
-                if (go.activeInHierarchy)
-                    foreach (MonoBehaviour mb in go._components.OfType<MonoBehaviour>().ToArray())
-                        if (mb._awoken) Call(mb, "OnApplicationPause", new object[] { paused });
-        }
-
         // ---- coroutines and timers ----
         internal static Coroutine StartCoroutine(MonoBehaviour mb, IEnumerator routine, string name)
         {
@@ -341,7 +332,6 @@ namespace UnityEngine
         internal static AsyncOperation LoadSceneAsync(int index)
         {
             _sceneLoad = new AsyncOperation();
-            _sceneIndex = _sceneIndex < 0 ? -1 : _sceneIndex;
             _pendingIndex = index;
             return _sceneLoad;
         }
@@ -453,7 +443,6 @@ namespace UnityEngine
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; internal set; }
-        public static float realtimeSinceStartup => unscaledTime;
 
         internal static void Advance(float dt)
         {
@@ -479,7 +468,6 @@ namespace UnityEngine
     {
         public TouchPhase phase;
         public Vector2 position;
-        public Vector2 deltaPosition;
     }
 
     public enum KeyCode { None = 0, Escape = 27, F = 102, I = 105, J = 106 }

@@ -157,7 +157,7 @@ namespace UnityEngine
         }
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal Transform _parent;
         internal List<Transform> _children = new List<Transform>();
@@ -170,7 +170,6 @@ namespace UnityEngine
         public int childCount => _children.Count;
         public int GetChildCount() => _children.Count;
         public Transform GetChild(int i) => _children[i];
-        public IEnumerator GetEnumerator() => _children.ToList().GetEnumerator();
 
         public void SetParent(Transform p, bool worldPositionStays = true)
         {
@@ -279,7 +278,6 @@ namespace UnityEngine
         public void StopCoroutine(Coroutine c) => Host.StopCoroutines(this, c, null, null);
         public void StopCoroutine(IEnumerator e) => Host.StopCoroutines(this, null, e, null);
         public void StopCoroutine(string name) => Host.StopCoroutines(this, null, null, name);
-        public void StopAllCoroutines() => Host.StopCoroutines(this, null, null, null, true);
         public void Invoke(string methodName, float time) => Host.Schedule(time, true, () => { if (this != null) Host.Call(this, methodName, null); });
 
         internal override Component CloneFor(GameObject go)

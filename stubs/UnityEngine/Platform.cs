@@ -119,8 +119,7 @@ namespace UnityEngine
     {
         /// <summary>The proxy most recently handed to a Java call.</summary>
         public static AndroidJavaProxy Last { get; internal set; }
-        public readonly string javaInterface;
-        public AndroidJavaProxy(string javaInterface) { this.javaInterface = javaInterface; }
+        public AndroidJavaProxy(string javaInterface) { }
 
         /// <summary>Calls the C# method of that name, as the Java side does.</summary>
         public virtual object Invoke(string methodName, object[] args)

@@ -22,7 +22,6 @@ namespace UnityEngine
         Material[] _materials = { new Material("Default-Material") };
         Renderer _owner;
 
-        public Material[] sharedMaterials { get => _materials; set => _materials = value; }
         public Material[] materials
         {
             get
@@ -73,7 +72,7 @@ namespace UnityEngine
         internal bool _emitting = true;
         List<Particle> _particles = new List<Particle>();
         /// <summary>How many particles one Play emits while emission is on.</summary>
-        public int BurstCount = 10;
+        const int BurstCount = 10;
         public bool isPlaying { get; private set; }
         public int particleCount => _particles.Count;
         public EmissionModule emission => new EmissionModule { system = this };
@@ -290,9 +289,7 @@ namespace UnityEngine.Video
     /// <summary>Prepared when the file at url exists; an error otherwise. Nothing is decoded.</summary>
     public class VideoPlayer : Behaviour
     {
-        public delegate void EventHandler(VideoPlayer source);
         public delegate void ErrorEventHandler(VideoPlayer source, string message);
-        public event EventHandler prepareCompleted;
         public event ErrorEventHandler errorReceived;
 
         public string url { get; set; }
@@ -309,7 +306,6 @@ namespace UnityEngine.Video
                 {
                     isPrepared = true;
                     texture = new Texture2D(Screen.width, Screen.height);
-                    prepareCompleted?.Invoke(this);
                 }
                 else errorReceived?.Invoke(this, "file not found: " + url);
             });

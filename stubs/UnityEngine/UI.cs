@@ -16,15 +16,9 @@ namespace UnityEngine
 
 namespace UnityEngine.Events
 {
-    public delegate void UnityAction();
-    public delegate void UnityAction<T0>(T0 arg0);
-
     public class UnityEvent
     {
-        readonly List<UnityAction> _listeners = new List<UnityAction>();
         List<(MonoBehaviour target, string method, object argument)> _persistent = new List<(MonoBehaviour, string, object)>();
-
-        public void AddListener(UnityAction call) => _listeners.Add(call);
 
         /// <summary>A call stored with its target, as a scene stores one; a cloned object calls its own copy.</summary>
         public void AddPersistentListener(MonoBehaviour target, string method, object argument = null) => _persistent.Add((target, method, argument));
@@ -32,7 +26,6 @@ namespace UnityEngine.Events
         public void Invoke()
         {
             foreach (var p in _persistent.ToArray()) Host.Call(p.target, p.method, p.argument == null ? null : new[] { p.argument });
-            foreach (UnityAction a in _listeners.ToArray()) a();
         }
 
         internal UnityEvent Remapped(Dictionary<Object, Object> map)
@@ -74,7 +67,6 @@ namespace UnityEngine.UI
 
     public struct SpriteState
     {
-        public Sprite highlightedSprite { get; set; }
         public Sprite pressedSprite { get; set; }
         public Sprite disabledSprite { get; set; }
     }
