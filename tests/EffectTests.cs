@@ -144,7 +144,7 @@ namespace Tests
             Host.RunFor(1);
             StartRound();
             Host.Press(Example.Program.PressPoint);
-            Host.RunFor(0.3f);
+            Charge(0.3f);
             Assert.True(GameObject.Find("Charging") != null);
             Host.Release();
             Host.RunFor(0.2f);
@@ -160,13 +160,14 @@ namespace Tests
             Object.Destroy(propeller);
             var rocket = model.gameObject.AddComponent<RocketAction>();
             GameObject fire = new GameObject("Fire");
+            fire.SetActive(false);
             typeof(RocketAction).GetField("fire", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(rocket, fire);
             Host.Frame();
             BottleManager.Instance.Init();
             BottleManager.Instance.Create();
             Host.RunFor(1);
             Host.Press(Example.Program.PressPoint);
-            Host.RunFor(0.2f);
+            Charge(0.3f);
             Host.Release();
             Host.RunFor(0.2f);
             Assert.True(fire.activeSelf);

@@ -97,6 +97,19 @@ namespace Tests
             drag.OnEndDrag(data);
             Host.RunFor(0.2f);
             Assert.NotEqual((y + 20) % 360, preview.eulerAngles.y, 1);
+
+            // A drag past the threshold snaps to the other page and lights its dot
+            var snap = GameObject.Find("PageView").GetComponent<ScrollSnapRect>();
+            snap.OnBeginDrag(data);
+            snap.OnDrag(new PointerEventData(null) { delta = new Vector2(400, 0) });
+            snap.OnEndDrag(data);
+            Assert.Equal(0, snap.CurrentPage);
+            Assert.Equal(0, pages.GetComponent<RectTransform>().anchoredPosition.x);
+            Assert.Equal(Color.white, GameObject.Find("Dots").transform.GetChild(0).GetComponent<Image>().color);
+
+            Click("PenguinsOutButton");
+            Assert.Equal(GameStauts.MAIN_MENU, Game.GameStatus);
+            Assert.False(UIController.Instance.Penguins.activeSelf);
         }
 
         [Fact]

@@ -133,6 +133,31 @@ namespace Tests
         }
 
         [Fact]
+        public void AConfirmedPremiumGrantsProItsPenguinAndThePremiumEffect()
+        {
+            var server = LaunchPlayer();
+            Click("PremiumButton");
+            var iap = (IAPManager)Field(Game, "_iapManager");
+            UnityPurchasing.DeliverPurchasesForTest();
+            iap.PurchasePremium();
+            Host.RunFor(0.5f);
+            Product pro = ((IStoreController)Field(iap, "controller")).products.WithID(IAPManager.PRO_VERSION);
+            typeof(IAPManager).GetMethod("SyncServer", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(iap, new object[] { pro, new Receipt { productID = IAPManager.PRO_VERSION } });
+            Assert.True(Host.RunUntil(() => Game.GameData.proVersion, 5));
+            Assert.Equal(1, ObscuredPrefs.GetInt("ProVersion"));
+            Assert.Equal("90-0", (string)Game.GameData.ownCharacterList[0]);
+            Assert.Equal(1, ObscuredPrefs.GetInt("SpecailPenguinCount"));
+            Assert.True(UIController.Instance.PreminumEffect.activeSelf);
+            Assert.True(BannerViewGone());
+            Host.RunFor(1);
+            Assert.False(UIController.Instance.PreminumEffect.activeSelf);
+            Assert.True(UIController.Instance.MainMenu.activeSelf);
+        }
+
+        static bool BannerViewGone() => GoogleMobileAds.Api.BannerView.All.All(b => !b.IsShowing);
+
+        [Fact]
         public void TheSocketOpensWithTheTokenHeaderAndDecodesTheInitMessage()
         {
             var server = LaunchPlayer();
