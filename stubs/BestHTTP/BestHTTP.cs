@@ -71,12 +71,12 @@ namespace BestHTTP
         public HTTPRequest Send()
         {
             State = HTTPRequestStates.Processing;
-            Host.BeginRequest();
-            Task.Run(Run);
+            int epoch = Host.BeginRequest();
+            Task.Run(() => Run(epoch));
             return this;
         }
 
-        async Task Run()
+        async Task Run(int epoch)
         {
             HTTPResponse response = null;
             HTTPRequestStates state;
@@ -110,7 +110,7 @@ namespace BestHTTP
                 Exception = ex;
                 state = HTTPRequestStates.Error;
             }
-            Host.EndRequest(() =>
+            Host.EndRequest(epoch, () =>
             {
                 State = state;
                 Response = response;

@@ -16,7 +16,7 @@ namespace UnityEngine
         static List<Coroutine> _coroutines = new List<Coroutine>();
         static List<(float at, bool scaled, Action action)> _timers = new List<(float, bool, Action)>();
         static List<(float at, Object obj)> _destroys = new List<(float, Object)>();
-        static readonly ConcurrentQueue<Action> _mainThread = new ConcurrentQueue<Action>();
+        static readonly ConcurrentQueue<(int epoch, Action action)> _mainThread = new ConcurrentQueue<(int, Action)>();
         static readonly SemaphoreSlim _posted = new SemaphoreSlim(0);
         static Dictionary<int, Action> _scenes = new Dictionary<int, Action>();
         static readonly Dictionary<(Type, string), MethodInfo> _methods = new Dictionary<(Type, string), MethodInfo>();
@@ -26,11 +26,13 @@ namespace UnityEngine
         static bool _building;
         static float _fixedAccumulator;
         static int _inFlight;
+        /// <summary>Counts resets, so a late reply meant for an earlier engine is dropped.</summary>
+        static int _epoch;
 
         /// <summary>Runs after each frame's end; the screen capture stand-in hooks in here.</summary>
         internal static event Action EndOfFrame;
         /// <summary>Cleared by Reset; stand-ins with static state subscribe.</summary>
-        public static event Action Resetting;
+        internal static event Action Resetting;
 
         public static int SceneIndex => _sceneIndex;
 
@@ -50,6 +52,7 @@ namespace UnityEngine
             _sceneIndex = -1;
             _fixedAccumulator = 0;
             _inFlight = 0;
+            _epoch++;
             Time.Reset();
             Input.Reset();
             Physics.gravity = new Vector3(0, -9.81f, 0);
@@ -321,11 +324,13 @@ namespace UnityEngine
         public static void After(float seconds, Action action) => Schedule(seconds, true, action);
 
         /// <summary>Queues work for the main thread, as network callbacks are delivered.</summary>
-        public static void Post(Action action) { _mainThread.Enqueue(action); _posted.Release(); }
-        internal static void BeginRequest() { Interlocked.Increment(ref _inFlight); }
-        internal static void EndRequest(Action callback)
+        public static void Post(Action action) { _mainThread.Enqueue((_epoch, action)); _posted.Release(); }
+        /// <summary>A request starts; its reply belongs to this engine only.</summary>
+        internal static int BeginRequest() { Interlocked.Increment(ref _inFlight); return _epoch; }
+        internal static void EndRequest(int epoch, Action callback)
         {
-            Post(() => { Interlocked.Decrement(ref _inFlight); callback?.Invoke(); });
+            _mainThread.Enqueue((epoch, () => { Interlocked.Decrement(ref _inFlight); callback?.Invoke(); }));
+            _posted.Release();
         }
 
         // ---- scenes ----
@@ -356,9 +361,10 @@ namespace UnityEngine
         {
             if (_inFlight > 0 && _mainThread.IsEmpty) _posted.Wait(50);
             Time.Advance(dt);
-            while (_mainThread.TryDequeue(out Action a))
+            while (_mainThread.TryDequeue(out var posted))
             {
-                try { a(); } catch (Exception ex) { Debug.LogException(ex); }
+                if (posted.epoch != _epoch) continue;
+                try { posted.action(); } catch (Exception ex) { Debug.LogException(ex); }
             }
             Input.BeginFrame();
             foreach (GameObject go in Objects())
