@@ -30,7 +30,7 @@ namespace PathologicalGames
             Transform t = _instances.FirstOrDefault(i => i.prefab == prefab && !i.instance.gameObject.activeSelf).instance;
             if (t == null)
             {
-                t = Instantiate(prefab, position, rotation, parent ?? transform);
+                t = Instantiate(prefab);
                 t.name = prefab.name + "(Clone)" + (_instances.Count + 1).ToString("000");
                 _instances.Add((prefab, t));
             }

@@ -102,14 +102,13 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Keeps triggers and parameters; a trigger the scene gave timed events sends them as
+    /// <summary>Keeps its parameters; a trigger the scene gave timed events sends them as
     /// messages at those times, as an animation clip's events would. "Skip" sends what is left now.</summary>
     public class Animator : Behaviour
     {
         Dictionary<string, List<(float time, string message)>> _events = new Dictionary<string, List<(float, string)>>();
         List<string> _pending = new List<string>();
-        public readonly List<string> Triggers = new List<string>();
-        public readonly Dictionary<string, int> Integers = new Dictionary<string, int>();
+        Dictionary<string, int> _integers = new Dictionary<string, int>();
 
         public void AddEvent(string trigger, float time, string message)
         {
@@ -119,7 +118,6 @@ namespace UnityEngine
 
         public void SetTrigger(string name)
         {
-            Triggers.Add(name);
             if (name == "Skip")
             {
                 foreach (string m in _pending.ToArray()) Send(m);
@@ -140,15 +138,14 @@ namespace UnityEngine
             gameObject.SendMessage(message, SendMessageOptions.DontRequireReceiver);
         }
 
-        public void SetInteger(string name, int value) { Integers[name] = value; }
-        public void Rebind() { Triggers.Clear(); Integers.Clear(); _pending.Clear(); }
+        public void SetInteger(string name, int value) { _integers[name] = value; }
+        public void Rebind() { _integers.Clear(); _pending.Clear(); }
 
         internal override Component CloneFor(GameObject go)
         {
             var a = (Animator)base.CloneFor(go);
             a._pending = new List<string>();
-            typeof(Animator).GetField(nameof(Triggers)).SetValue(a, new List<string>());
-            typeof(Animator).GetField(nameof(Integers)).SetValue(a, new Dictionary<string, int>());
+            a._integers = new Dictionary<string, int>();
             return a;
         }
     }
