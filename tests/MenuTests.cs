@@ -116,8 +116,10 @@ namespace Tests
         public void HatchingWithGemsUnlocksTheServersCharacterAndTryAgainRerolls()
         {
             var server = LaunchPlayer();
+            StartRound();
+            EndRound();
             Game.GameData.gemCount = 100;
-            Click("PenguinsButton");
+            Click("GameOverPenguinsButton");
             Click("EggButton");
             Host.RunFor(3);
             Assert.True(Active("GachaStep4"));
@@ -142,6 +144,7 @@ namespace Tests
             Click("GachaPlayButton");
             Assert.Equal(second, (string)Game.GameData.activeCharacter);
             Assert.Equal(GameStauts.PLAYING, Game.GameStatus);
+            Assert.Equal(2, ObscuredPrefs.GetLong("RoundsPlayed"));
         }
 
         [Fact]

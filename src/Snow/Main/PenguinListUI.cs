@@ -348,8 +348,8 @@ namespace Snow.Main {
                 BottleManager.Instance.Init();
                 BottleManager.Instance.Create();
                 AudioManager.Instance.ButtonClick();
+                GameManager.Instance.StartGame();
             }
-            GameManager.Instance.StartGame();
         }
 
         /// <summary>
