@@ -37,7 +37,8 @@ namespace Example
                 }
             }
 
-            Scenes.Start(Path.Combine(Path.GetTempPath(), "jumping-example"), platform, language);
+            string dataPath = Path.Combine(Path.GetTempPath(), "jumping-example");
+            Scenes.Start(dataPath, platform, language, accountsFile: Path.Combine(dataPath, "server-accounts.json"));
             Host.RunUntil(() => Host.SceneIndex == 1, 30);
             Host.RunFor(1);
             Console.WriteLine(Status());

@@ -35,12 +35,12 @@ namespace Tests
         public void FishParticlesArePulledToTheTargetThenCallBack()
         {
             Launch();
-            var go = new GameObject("Fishes");
-            var particles = go.AddComponent<ParticleSystem>();
-            particles.Play();
-            var fish = go.AddComponent<FishEffectController>();
+            var fish = UIController.Instance.GetFishPanel.transform.Find("FishParticles").GetComponent<FishEffectController>();
+            var particles = fish.GetComponent<ParticleSystem>();
             bool finished = false;
             fish.FinishCallback = () => finished = true;
+            Click("SpinItButton");
+            Host.RunUntil(() => UIController.Instance.GetFishPanel.activeSelf, 5);
             Host.RunFor(0.9f);
             var buffer = new ParticleSystem.Particle[particles.particleCount];
             particles.GetParticles(buffer);
@@ -90,27 +90,22 @@ namespace Tests
             var board = new GameObject("Board");
             board.transform.position = new Vector3(3, 0, 2);
             board.AddComponent<Billboard>();
-            var label = new GameObject("Fps").AddComponent<Text>();
-            label.gameObject.AddComponent<FPS>();
             Host.RunFor(1.1f);
             Vector3 toCamera = (GameObject.Find("MainCamera").transform.position - board.transform.position).normalized;
             Assert.Equal(toCamera, board.transform.rotation * Vector3.forward);
-            Assert.Equal("60.00", label.text);
+            Assert.Equal("60.00", GameObject.Find("FPS").GetComponent<Text>().text);
         }
 
         [Fact]
         public void SafeZoneAnchorsAreFractionsOfTheSafeArea()
         {
-            Launch();
-            Screen.height = 2436;
-            Screen.width = 1125;
-            Screen.safeArea = new Rect(0, 102, 1125, 2202);
-            var zone = new GameObject("Zone", typeof(RectTransform));
-            zone.SetActive(false);
-            var safe = zone.AddComponent<IPhoneSafeZone>();
-            safe.AnchorMax = new Vector2(1, 1);
-            zone.SetActive(true);
-            var rect = (RectTransform)zone.transform;
+            Launch(configure: s =>
+            {
+                Screen.height = 2436;
+                Screen.width = 1125;
+                Screen.safeArea = new Rect(0, 102, 1125, 2202);
+            });
+            var rect = (RectTransform)UIController.Instance.MainMenu.transform;
             Assert.Equal(0.946, rect.anchorMax.y, 3);
             Assert.Equal(102f / 2436, rect.anchorMin.y, 4);
         }
@@ -184,12 +179,12 @@ namespace Tests
             first.Find("Model").SendMessage("OnBecameInvisible");
             Assert.True(first.gameObject.activeSelf);
 
+            // In play, the blocks left behind leave the camera's view and go back to the pool
             StartRound();
-            Transform block = blocks.Spawned.First();
-            block.Find("Model").SendMessage("OnBecameInvisible");
-            bool animated = block.GetComponent<BlockController>().Animator != null;
-            Host.RunFor(animated ? 3.1f : 0.1f);
-            Assert.False(block.gameObject.activeSelf);
+            for (int i = 0; i < 12; i++) Jump(PowerToNext() + 0.3f);
+            Host.RunFor(3.1f);
+            Assert.Equal(12, Game.Score);
+            Assert.True(blocks.Spawned.Count() < 14);
         }
 
         [Fact]

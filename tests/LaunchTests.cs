@@ -17,7 +17,7 @@ namespace Tests
         [Fact]
         public void FirstRunSignsInWithPrepareAndLoginThenLaterRunsBegin()
         {
-            var server = Launch();
+            var server = Launch(keepAccounts: true);
             Assert.Equal(1, Host.SceneIndex);
             Assert.Equal(new[] { "member/prepare", "member/login" }, Paths(server).Take(2));
             string token = UserDataManager.Instance._userData.reqToken;
@@ -25,11 +25,13 @@ namespace Tests
             Assert.Equal(token, ObscuredPrefs.GetString("reqToken"));
             Assert.False(UserDataManager.Instance.isFirstLogin());
 
-            Launch(sameData: true, server: server);
-            var begin = server.Received.Last(r => r.path.StartsWith("member/"));
+            // The next launch starts a new server on the same saved data, as the example does
+            server = Launch(sameData: true, keepAccounts: true);
+            var begin = Assert.Single(server.Received, r => r.path.StartsWith("member/"));
             Assert.Equal("member/begin", begin.path);
             Assert.Contains("reqToken=" + token, begin.cookies);
-            Assert.Equal(3, server.Received.Count(r => r.path.StartsWith("member/")));
+            Assert.Equal(token, UserDataManager.Instance._userData.reqToken);
+            Assert.False(UIController.Instance.DailyBonus.activeSelf);
         }
 
         [Fact]

@@ -342,6 +342,8 @@ namespace Tests
             Assert.True(Active("MoviePanel"));
             Assert.True(GameObject.Find("AdMovie").GetComponent<RawImage>().enabled);
             Assert.True(UIController.Instance.AdPanel.GetComponent<UnityEngine.Video.VideoPlayer>().isPlaying);
+            Click("AdMovie");
+            Assert.Contains("https://studio.example/video", Application.OpenedUrls);
         }
 
         [Fact]

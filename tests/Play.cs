@@ -15,11 +15,11 @@ namespace Tests
         public static string DataPath { get; private set; }
 
         public static GameServer Launch(RuntimePlatform platform = RuntimePlatform.LinuxPlayer, SystemLanguage language = SystemLanguage.English,
-            Action<GameServer> configure = null, bool sameData = false, GameServer server = null)
+            Action<GameServer> configure = null, bool sameData = false, GameServer server = null, bool keepAccounts = false)
         {
             if (!sameData) DataPath = Path.Combine(Path.GetTempPath(), "jumping-tests", Guid.NewGuid().ToString("N"));
             Debug.Quiet = true;
-            GameServer s = Scenes.Start(DataPath, platform, language, server);
+            GameServer s = Scenes.Start(DataPath, platform, language, server, keepAccounts ? Path.Combine(DataPath, "server-accounts.json") : null);
             configure?.Invoke(s);
             Host.RunUntil(() => Host.SceneIndex == 1 && GameManager.Instance != null, 30);
             Host.RunFor(0.5f);

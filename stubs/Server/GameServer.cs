@@ -1,5 +1,5 @@
 // Stand-in for the game's server (not rebuilt): an in-process HttpListener on 127.0.0.1 that holds
-// accounts in memory and answers the member, jumping, purchase, log and ad paths the game calls,
+// accounts in memory (kept in AccountsFile when its creator names one) and answers the member, jumping, purchase, log and ad paths the game calls,
 // and the /jumping socket. Replies are CodeResponse JSON; token-gated paths answer code 101 to an
 // unknown reqToken; encrypted fields use the AES stand-in and the tid prefix the client strips.
 using System;
@@ -38,6 +38,7 @@ namespace Server
         }
 
         static readonly byte[] Iv = new byte[16];
+        static readonly JsonSerializerOptions Fields = new JsonSerializerOptions { IncludeFields = true };
         readonly HttpListener _listener = new HttpListener();
         readonly HashSet<string> _keys = new HashSet<string>();
         readonly List<Account> _accounts = new List<Account>();
@@ -58,6 +59,8 @@ namespace Server
         /// <summary>Held before answering purchase/item this many times (to make a client time out).</summary>
         public TimeSpan PurchaseItemDelay = TimeSpan.Zero;
         public int PurchaseItemDelayCount;
+        /// <summary>Where the accounts are kept across runs: read by Start, written after each answer; null keeps them in memory.</summary>
+        public string AccountsFile;
 
         // ---- what it received ----
         public readonly ConcurrentQueue<(string path, string cookies, string body)> Received = new ConcurrentQueue<(string, string, string)>();
@@ -78,6 +81,7 @@ namespace Server
 
         public GameServer Start()
         {
+            if (File.Exists(AccountsFile)) _accounts.AddRange(JsonSerializer.Deserialize<List<Account>>(File.ReadAllText(AccountsFile), Fields));
             _listener.Start();
             Task.Run(Loop);
             return this;
@@ -121,7 +125,11 @@ namespace Server
                 }
                 JsonElement json = body.Length > 0 ? JsonDocument.Parse(body).RootElement : default;
                 object reply;
-                lock (_lock) reply = Answer(path, json, Cookie(cookies, "reqToken"));
+                lock (_lock)
+                {
+                    reply = Answer(path, json, Cookie(cookies, "reqToken"));
+                    if (AccountsFile != null) File.WriteAllText(AccountsFile, JsonSerializer.Serialize(_accounts, Fields));
+                }
                 Reply(context, reply);
             }
             catch (Exception ex)

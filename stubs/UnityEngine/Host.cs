@@ -21,6 +21,7 @@ namespace UnityEngine
         static Dictionary<int, Action> _scenes = new Dictionary<int, Action>();
         static readonly Dictionary<(Type, string), MethodInfo> _methods = new Dictionary<(Type, string), MethodInfo>();
         static readonly Dictionary<Type, FieldInfo[]> _fields = new Dictionary<Type, FieldInfo[]>();
+        static HashSet<Renderer> _inView = new HashSet<Renderer>();
         static AsyncOperation _sceneLoad;
         static int _sceneIndex;
         static bool _building;
@@ -48,6 +49,7 @@ namespace UnityEngine
             _destroys = new List<(float, Object)>();
             while (_mainThread.TryDequeue(out _)) { }
             _scenes = new Dictionary<int, Action>();
+            _inView = new HashSet<Renderer>();
             _sceneLoad = null;
             _sceneIndex = -1;
             _fixedAccumulator = 0;
@@ -396,6 +398,7 @@ namespace UnityEngine
             }
             DG.Tweening.DOTween.Step(Time.deltaTime);
             Broadcast("LateUpdate", mb => mb._started);
+            Cull();
             EndOfFrame?.Invoke();
             foreach (var d in _destroys.ToArray())
                 if (d.at <= Time.time + 1e-5f) { _destroys.Remove(d); DestroyNow(d.obj); }
@@ -406,6 +409,27 @@ namespace UnityEngine
                 LoadScene(_pendingIndex);
                 op.isDone = true;
             }
+        }
+
+        /// <summary>No picture is drawn: a renderer is in view when its position lies in the enabled main
+        /// camera's frustum (60° high, the screen's aspect, 0.3 to 1000 deep). One that was in view and
+        /// no longer is gets OnBecameInvisible.</summary>
+        static void Cull()
+        {
+            Camera camera = FindObjectsOfType(typeof(Camera)).Cast<Camera>().FirstOrDefault(c => c.enabled && c.gameObject.tag == "MainCamera");
+            if (camera == null) return;
+            Quaternion toCamera = Quaternion.Inverse(camera.transform.rotation);
+            float tan = (float)Math.Tan(Math.PI / 6), aspect = (float)Screen.width / Screen.height;
+            var inView = new HashSet<Renderer>();
+            foreach (Renderer r in FindObjectsOfType(typeof(Renderer)).Cast<Renderer>().ToArray())
+            {
+                Vector3 p = toCamera * (r.transform.position - camera.transform.position);
+                if (p.z > 0.3f && p.z < 1000f && Math.Abs(p.y) < p.z * tan && Math.Abs(p.x) < p.z * tan * aspect) inView.Add(r);
+                else if (_inView.Contains(r))
+                    foreach (MonoBehaviour mb in r.gameObject._components.OfType<MonoBehaviour>().ToArray())
+                        if (mb.enabled) Call(mb, "OnBecameInvisible", null);
+            }
+            _inView = inView;
         }
 
         public static void RunFor(float seconds, float dt = 1f / 60f)

@@ -254,6 +254,7 @@ namespace UnityEngine
             else if (typeof(T) == typeof(GameObject))
             {
                 var go = new GameObject(name);
+                go.AddComponent<Animator>();
                 var body = new GameObject("body");
                 body.AddComponent<MeshRenderer>();
                 body.transform.SetParent(go.transform, false);
