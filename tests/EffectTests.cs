@@ -10,8 +10,10 @@ using static Tests.Play;
 namespace Tests
 {
     /// <summary>Job 31: the game's effect helpers.</summary>
-    public class EffectTests
+    public class EffectTests : System.IDisposable
     {
+        public void Dispose() => NoExceptions();
+
         [Fact]
         public void PerfectRingsGrowFadeAndGoOnePerComboUpToThree()
         {

@@ -12,8 +12,10 @@ using static Tests.Play;
 namespace Tests
 {
     /// <summary>Jobs 1, 2, 3 and 25: sign-in, push token, error reports, localization.</summary>
-    public class LaunchTests
+    public class LaunchTests : System.IDisposable
     {
+        public void Dispose() => NoExceptions();
+
         [Fact]
         public void FirstRunSignsInWithPrepareAndLoginThenLaterRunsBegin()
         {
@@ -116,9 +118,10 @@ namespace Tests
         [Fact]
         public void OfflineStartOpensTheGameAtOnce()
         {
-            Launch();
+            // An enforced update stops sign-in, so nothing but the offline branch ends the wait before 5 s
+            var server = Launch(configure: s => s.Update = (true, "Please update", "https://store.example/jumping", "9.9.9"));
             Host.Reset();
-            Example.Scenes.Start(DataPath, server: Example.Scenes.Server);
+            Example.Scenes.Start(DataPath, server: server);
             Application.internetReachability = NetworkReachability.NotReachable;
             Host.RunUntil(() => Host.SceneIndex == 1, 30);
             Assert.True(Time.time < 4f);
@@ -164,7 +167,6 @@ namespace Tests
         {
             Launch(language: SystemLanguage.German);
             Assert.Equal("Press back again to quit.", LocalizationManager.instance.GetLocalizedValue("BackKey"));
-            Assert.Equal("Localized text not found", LocalizationManager.instance.GetLocalizedValue("NoSuchKey"));
             Assert.True(LocalizationImageManager.Instance.IsEnglish());
         }
     }

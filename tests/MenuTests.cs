@@ -15,8 +15,10 @@ using CharacterController = Snow.Main.CharacterController;
 namespace Tests
 {
     /// <summary>Jobs 11 to 24: tutorial, penguins, hatching, shop, premium, settings, sharing, bonuses, ads, keys.</summary>
-    public class MenuTests
+    public class MenuTests : System.IDisposable
     {
+        public void Dispose() => NoExceptions();
+
         static string TutorialText => GameObject.Find("TutorialText").GetComponent<Image>().sprite?.name;
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Example;
@@ -13,6 +14,8 @@ namespace Tests
     public static class Play
     {
         public static string DataPath { get; private set; }
+        /// <summary>The exceptions the engine logged since the launch, as it logs one thrown by a message.</summary>
+        static readonly List<string> Exceptions = new List<string>();
 
         public static GameServer Launch(RuntimePlatform platform = RuntimePlatform.LinuxPlayer, SystemLanguage language = SystemLanguage.English,
             Action<GameServer> configure = null, bool sameData = false, GameServer server = null, bool keepAccounts = false)
@@ -20,6 +23,8 @@ namespace Tests
             if (!sameData) DataPath = Path.Combine(Path.GetTempPath(), "jumping-tests", Guid.NewGuid().ToString("N"));
             Debug.Quiet = true;
             GameServer s = Scenes.Start(DataPath, platform, language, server, keepAccounts ? Path.Combine(DataPath, "server-accounts.json") : null);
+            Exceptions.Clear();
+            Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Exception) Exceptions.Add(message); };
             configure?.Invoke(s);
             Host.RunUntil(() => Host.SceneIndex == 1 && GameManager.Instance != null, 30);
             Host.RunFor(0.5f);
@@ -34,6 +39,9 @@ namespace Tests
             if (UIController.Instance.DailyBonus.activeSelf) Click("BonusExitButton");
             return s;
         }
+
+        /// <summary>Each test class calls it after each test: a job that logged an exception fails.</summary>
+        public static void NoExceptions() => Xunit.Assert.Empty(Exceptions);
 
         public static void Click(string name) => Program.Run("click", name);
         public static void Tap(string name) => Program.Run("tap", name);

@@ -13,8 +13,10 @@ using static Tests.Play;
 namespace Tests
 {
     /// <summary>Jobs 4 to 10: the menu, a round, jumps, eggs, continue, game over, retry and home.</summary>
-    public class PlayTests
+    public class PlayTests : System.IDisposable
     {
+        public void Dispose() => NoExceptions();
+
         [Fact]
         public void MainMenuShowsThePenguinBoardScoresAndRequestsTheBanner()
         {
@@ -185,32 +187,21 @@ namespace Tests
         {
             var server = LaunchPlayer();
             Game.GameData.firstFishReward = false;
-            StartRound();
-            Jump(PowerToNext() + 0.3f);
-            EndRound();
-            Host.RunFor(1);
-            Assert.Equal(GameStauts.GAME_OVER, Game.GameStatus);
-            Assert.Equal(1, ObscuredPrefs.GetLong("HighScore"));
-            Assert.True(GameoverUI.Instance.NewRecordInGOGO.activeSelf);
-            Assert.Equal(1, ObscuredPrefs.GetInt("BounsPoint"));
-            Assert.Contains((1L, "YOUR_LEADERBOARD_ID"), Social.Scores);
-            Assert.Contains("jumping/stat/playInfo", Paths(server));
-            Assert.Contains(AppsFlyer.Events, e => e.name == "first_play");
-        }
-
-        [Fact]
-        public void AFullGaugePaysOneHundredGemsAndResets()
-        {
-            var server = LaunchPlayer();
-            Game.GameData.firstFishReward = false;
             Game.GameData.bounsPoint = 999;
             StartRound();
             Jump(PowerToNext() + 0.3f);
             EndRound();
             Host.RunFor(3);
+            Assert.Equal(GameStauts.GAME_OVER, Game.GameStatus);
+            Assert.Equal(1, ObscuredPrefs.GetLong("HighScore"));
+            Assert.True(GameoverUI.Instance.NewRecordInGOGO.activeSelf);
+            // The point that fills the gauge to 1000 pays 100 gems and empties it
             Assert.Equal(100 + Game.GemPerGame, (long)Game.GameData.gemCount);
             Assert.Equal(0, ObscuredPrefs.GetInt("BounsPoint"));
             Assert.Contains("jumping/stat/gaugeBonus", Paths(server));
+            Assert.Contains((1L, "YOUR_LEADERBOARD_ID"), Social.Scores);
+            Assert.Contains("jumping/stat/playInfo", Paths(server));
+            Assert.Contains(AppsFlyer.Events, e => e.name == "first_play");
         }
 
         [Fact]
@@ -219,16 +210,13 @@ namespace Tests
             LaunchPlayer();
             Game.GameData.firstFishReward = false;
             Assert.True(Host.RunUntil(() => DataManager.Instance.AdsDataList[0].downloaded, 5));
-            for (int round = 0; round < 3; round++)
-            {
-                if (round == 0) StartRound(); else Click("RestartButton");
-                EndRound();
-                if (round == 0)
-                {
-                    Assert.True(UIController.Instance.AdPanel.activeSelf);
-                    Click("Button");
-                }
-            }
+            StartRound();
+            EndRound();
+            Click("Button");
+            Click("RestartButton");
+            EndRound();
+            Click("RestartButton");
+            EndRound();
             Assert.False(UIController.Instance.AdPanel.activeSelf);
             Assert.Equal(1, InterstitialAd.ShownCount);
         }

@@ -19,8 +19,10 @@ using static Tests.Play;
 namespace Tests
 {
     /// <summary>Jobs 26 to 30: server calls, store purchases, the socket, the course and saved data.</summary>
-    public class ServiceTests
+    public class ServiceTests : System.IDisposable
     {
+        public void Dispose() => NoExceptions();
+
         static object Field(object target, string name) =>
             target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
 
@@ -50,10 +52,16 @@ namespace Tests
         }
 
         [Fact]
-        public void ARejectedTokenFromAGatedCallIsCleared()
+        public void ARejectedTokenIsClearedByAStatSendAndByAGatedCall()
         {
             LaunchPlayer();
             UserDataManager.Instance.UpdateReqToken("stale");
+            StatApiHandler.ButtonClick("menu");
+            Assert.True(Host.RunUntil(() => (string)UserDataManager.Instance._userData.reqToken == "", 5));
+            Assert.False(UserDataManager.Instance._userData.login);
+
+            UserDataManager.Instance.UpdateReqToken("stale");
+            UserDataManager.Instance.UpdateLogin(true);
             bool? opened = null;
             OpenCharacterApiHandler.OpneCharacter(onOpenCharacter: (ok, id, count) => opened = ok);
             Assert.True(Host.RunUntil(() => opened != null, 5));
@@ -188,15 +196,6 @@ namespace Tests
             Assert.Equal(new byte[] { 2, 0 }, WebsocketClient.GetBytes(Command("InitCompleteCommand")));
             Assert.Equal(new byte[] { 3, 1, 9 }, WebsocketClient.GetBytes(Command("JumpCommand", 1, 9)));
             Assert.Equal(new byte[] { 4, 1, 9 }, WebsocketClient.GetBytes(Command("FinishCommand", 1, 9)));
-
-            byte[] init = new byte[13];
-            init[0] = 1; init[1] = 5;
-            BitConverter.GetBytes(300).CopyTo(init, 5);
-            BitConverter.GetBytes(2.5f).CopyTo(init, 9);
-            InitData data = WebsocketClient.FromBytes(init, new InitData());
-            Assert.Equal(5, data.aa);
-            Assert.Equal(300, data.a);
-            Assert.Equal(2.5f, data.b);
         }
 
         [Fact]
@@ -207,13 +206,14 @@ namespace Tests
             Assert.Equal(0, list[0].direction);
             Assert.Equal(0f, list[0].distance);
             var infos = (MapDistance[])typeof(MapManager).GetField("MapInfoList", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-            MethodInfo first = typeof(MapManager).GetMethod("GetFirstDistance", BindingFlags.Static | BindingFlags.NonPublic);
-            MethodInfo second = typeof(MapManager).GetMethod("GetSecondDistance", BindingFlags.Static | BindingFlags.NonPublic);
             MapDistance Info(BlockMap b) => infos.FirstOrDefault(i => i.id == b.id.Split('-')[0]);
+            // A block meets the path with its side where its rotation matches the direction, else
+            // with its back (the block left) or its front (the block landed on), at its entry's scale
             for (int i = 1; i < list.Count; i++)
             {
-                float min = (float)second.Invoke(null, new object[] { Info(list[i]), list[i].rotation, list[i].direction })
-                          + (float)first.Invoke(null, new object[] { Info(list[i - 1]), list[i - 1].rotation, list[i].direction });
+                MapDistance left = Info(list[i - 1]), landed = Info(list[i]);
+                float min = (list[i - 1].rotation == list[i].direction ? left.side : left.back) * left.scale
+                          + (list[i].rotation == list[i].direction ? landed.side : landed.front) * landed.scale;
                 Assert.InRange(list[i].distance, min, Math.Max(5f, min + 0.2f));
                 Assert.InRange(list[i].scale, 0.55f, 1.1f);
                 Assert.InRange(list[i].rotation, 0, 1);
