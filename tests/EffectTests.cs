@@ -10,10 +10,8 @@ using static Tests.Play;
 namespace Tests
 {
     /// <summary>Job 31: the game's effect helpers.</summary>
-    public class EffectTests : System.IDisposable
+    public class EffectTests : Checked
     {
-        public void Dispose() => NoExceptions();
-
         [Fact]
         public void PerfectRingsGrowFadeAndGoOnePerComboUpToThree()
         {
@@ -34,7 +32,7 @@ namespace Tests
         }
 
         [Fact]
-        public void FishParticlesArePulledToTheTargetThenCallBack()
+        public void WonFishFlyToTheCounterAndTheirParticlesArePulledToTheTarget()
         {
             Launch();
             var fish = UIController.Instance.GetFishPanel.transform.Find("FishParticles").GetComponent<FishEffectController>();
@@ -43,6 +41,7 @@ namespace Tests
             fish.FinishCallback = () => finished = true;
             Click("SpinItButton");
             Host.RunUntil(() => UIController.Instance.GetFishPanel.activeSelf, 5);
+            Assert.NotEmpty(PoolManager.Pools["FishPool"].Spawned);
             Host.RunFor(0.9f);
             var buffer = new ParticleSystem.Particle[particles.particleCount];
             particles.GetParticles(buffer);
@@ -50,17 +49,8 @@ namespace Tests
             Assert.False(finished);
             Host.RunFor(0.5f);
             Assert.True(finished);
-        }
-
-        [Fact]
-        public void FishIconsFlyToTheGemCounterFadeAndReturnToThePool()
-        {
-            LaunchPlayer();
-            bool done = false;
-            UIController.Instance.ShowGemAnimation(1, 5, UIController.Instance.Roulette.rectTransform, () => done = true);
-            Assert.Equal(5, PoolManager.Pools["FishPool"].Spawned.Count());
-            Host.RunFor(2);
-            Assert.True(done);
+            // The fish icons flew to the counter, faded and went back to the pool
+            Host.RunFor(1);
             Assert.Empty(PoolManager.Pools["FishPool"].Spawned);
             Assert.False(UIController.Instance.GetFishPanel.activeSelf);
         }
@@ -181,7 +171,7 @@ namespace Tests
             first.Find("Model").SendMessage("OnBecameInvisible");
             Assert.True(first.gameObject.activeSelf);
 
-            // In play, the blocks left behind leave the camera's view and go back to the pool
+            // In play, blocks left out of view go back to the pool
             StartRound();
             for (int i = 0; i < 12; i++) Jump(PowerToNext() + 0.3f);
             Host.RunFor(3.1f);

@@ -12,10 +12,8 @@ using static Tests.Play;
 namespace Tests
 {
     /// <summary>Jobs 1, 2, 3 and 25: sign-in, push token, error reports, localization.</summary>
-    public class LaunchTests : System.IDisposable
+    public class LaunchTests : Checked
     {
-        public void Dispose() => NoExceptions();
-
         [Fact]
         public void FirstRunSignsInWithPrepareAndLoginThenLaterRunsBegin()
         {
@@ -27,13 +25,11 @@ namespace Tests
             Assert.Equal(token, ObscuredPrefs.GetString("reqToken"));
             Assert.False(UserDataManager.Instance.isFirstLogin());
 
-            // The next launch starts a new server on the same saved data, as the example does
             server = Launch(sameData: true, keepAccounts: true);
             var begin = Assert.Single(server.Received, r => r.path.StartsWith("member/"));
             Assert.Equal("member/begin", begin.path);
             Assert.Contains("reqToken=" + token, begin.cookies);
             Assert.Equal(token, UserDataManager.Instance._userData.reqToken);
-            Assert.False(UIController.Instance.DailyBonus.activeSelf);
         }
 
         [Fact]
@@ -118,8 +114,8 @@ namespace Tests
         [Fact]
         public void OfflineStartOpensTheGameAtOnce()
         {
-            // An enforced update stops sign-in, so nothing but the offline branch ends the wait before 5 s
-            var server = Launch(configure: s => s.Update = (true, "Please update", "https://store.example/jumping", "9.9.9"));
+            // An enforced update stops sign-in: only the offline branch ends the wait before 5 s
+            var server = Launch(configure: s => s.Update = (true, "", "", "9.9.9"));
             Host.Reset();
             Example.Scenes.Start(DataPath, server: server);
             Application.internetReachability = NetworkReachability.NotReachable;

@@ -15,10 +15,8 @@ using CharacterController = Snow.Main.CharacterController;
 namespace Tests
 {
     /// <summary>Jobs 11 to 24: tutorial, penguins, hatching, shop, premium, settings, sharing, bonuses, ads, keys.</summary>
-    public class MenuTests : System.IDisposable
+    public class MenuTests : Checked
     {
-        public void Dispose() => NoExceptions();
-
         static string TutorialText => GameObject.Find("TutorialText").GetComponent<Image>().sprite?.name;
 
         [Fact]

@@ -14,8 +14,8 @@ namespace Tests
     public static class Play
     {
         public static string DataPath { get; private set; }
-        /// <summary>The exceptions the engine logged since the launch, as it logs one thrown by a message.</summary>
-        static readonly List<string> Exceptions = new List<string>();
+        /// <summary>What the engine logged as exceptions since the launch (one thrown by a message, say).</summary>
+        internal static readonly List<string> Exceptions = new List<string>();
 
         public static GameServer Launch(RuntimePlatform platform = RuntimePlatform.LinuxPlayer, SystemLanguage language = SystemLanguage.English,
             Action<GameServer> configure = null, bool sameData = false, GameServer server = null, bool keepAccounts = false)
@@ -39,9 +39,6 @@ namespace Tests
             if (UIController.Instance.DailyBonus.activeSelf) Click("BonusExitButton");
             return s;
         }
-
-        /// <summary>Each test class calls it after each test: a job that logged an exception fails.</summary>
-        public static void NoExceptions() => Xunit.Assert.Empty(Exceptions);
 
         public static void Click(string name) => Program.Run("click", name);
         public static void Tap(string name) => Program.Run("tap", name);
@@ -96,5 +93,11 @@ namespace Tests
         }
 
         public static string[] Paths(GameServer s) => s.Received.Select(r => r.path).ToArray();
+    }
+
+    /// <summary>After each test: a job that logged an exception fails.</summary>
+    public abstract class Checked : IDisposable
+    {
+        public void Dispose() => Xunit.Assert.Empty(Play.Exceptions);
     }
 }

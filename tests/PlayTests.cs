@@ -13,10 +13,8 @@ using static Tests.Play;
 namespace Tests
 {
     /// <summary>Jobs 4 to 10: the menu, a round, jumps, eggs, continue, game over, retry and home.</summary>
-    public class PlayTests : System.IDisposable
+    public class PlayTests : Checked
     {
-        public void Dispose() => NoExceptions();
-
         [Fact]
         public void MainMenuShowsThePenguinBoardScoresAndRequestsTheBanner()
         {
@@ -195,7 +193,7 @@ namespace Tests
             Assert.Equal(GameStauts.GAME_OVER, Game.GameStatus);
             Assert.Equal(1, ObscuredPrefs.GetLong("HighScore"));
             Assert.True(GameoverUI.Instance.NewRecordInGOGO.activeSelf);
-            // The point that fills the gauge to 1000 pays 100 gems and empties it
+            // The point that fills the gauge pays 100 gems
             Assert.Equal(100 + Game.GemPerGame, (long)Game.GameData.gemCount);
             Assert.Equal(0, ObscuredPrefs.GetInt("BounsPoint"));
             Assert.Contains("jumping/stat/gaugeBonus", Paths(server));

@@ -10,10 +10,8 @@ using static Tests.Play;
 namespace Tests
 {
     /// <summary>The block rules the jumps rest on: stages, gaps, scales, eggs and facing distances.</summary>
-    public class RuleTests : System.IDisposable
+    public class RuleTests : Checked
     {
-        public void Dispose() => NoExceptions();
-
         static readonly HashSet<int> Stage1Ids = new HashSet<int> { 1, 2, 3, 4, 7, 8, 9, 11, 17, 18, 19, 20, 21, 24, 25 };
 
         /// <summary>Creates one block after the box count is set, and returns it with the gap's bounds.</summary>

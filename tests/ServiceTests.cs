@@ -19,10 +19,8 @@ using static Tests.Play;
 namespace Tests
 {
     /// <summary>Jobs 26 to 30: server calls, store purchases, the socket, the course and saved data.</summary>
-    public class ServiceTests : System.IDisposable
+    public class ServiceTests : Checked
     {
-        public void Dispose() => NoExceptions();
-
         static object Field(object target, string name) =>
             target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
 
@@ -207,8 +205,7 @@ namespace Tests
             Assert.Equal(0f, list[0].distance);
             var infos = (MapDistance[])typeof(MapManager).GetField("MapInfoList", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
             MapDistance Info(BlockMap b) => infos.FirstOrDefault(i => i.id == b.id.Split('-')[0]);
-            // A block meets the path with its side where its rotation matches the direction, else
-            // with its back (the block left) or its front (the block landed on), at its entry's scale
+            // Side where rotation matches direction, else back (left) or front (landed on)
             for (int i = 1; i < list.Count; i++)
             {
                 MapDistance left = Info(list[i - 1]), landed = Info(list[i]);

@@ -34,7 +34,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
         public static implicit operator ObscuredLong(long value) => new ObscuredLong(value);
         public static implicit operator long(ObscuredLong value) => value.Value;
         public static ObscuredLong operator ++(ObscuredLong v) => new ObscuredLong(v.Value + 1);
-        public static ObscuredLong operator --(ObscuredLong v) => new ObscuredLong(v.Value - 1);
         public bool Equals(ObscuredLong other) => Value == other.Value;
         public override bool Equals(object o) => o is ObscuredLong other && Equals(other);
         public override int GetHashCode() => Value.GetHashCode();

@@ -13,7 +13,7 @@ using UnityEngine;
 namespace BestHTTP
 {
     public enum HTTPMethods { Get, Post }
-    public enum HTTPRequestStates { Initial, Queued, Processing, Finished, Error, Aborted, ConnectionTimedOut, TimedOut }
+    public enum HTTPRequestStates { Initial, Processing, Finished, Error, Aborted, ConnectionTimedOut, TimedOut }
     public delegate void OnRequestFinishedDelegate(HTTPRequest originalRequest, HTTPResponse response);
 
     public static class HTTPManager
@@ -41,14 +41,12 @@ namespace BestHTTP
         public int StatusCode { get; internal set; }
         public string Message { get; internal set; }
         public string DataAsText { get; internal set; }
-        public byte[] Data { get; internal set; }
     }
 
     public class HTTPRequest
     {
         readonly OnRequestFinishedDelegate _callback;
         readonly Dictionary<string, string> _headers = new Dictionary<string, string>();
-        readonly CancellationTokenSource _abort = new CancellationTokenSource();
 
         public Uri Uri { get; }
         public HTTPMethods MethodType { get; }
@@ -66,7 +64,6 @@ namespace BestHTTP
         public void SetHeader(string name, string value) { _headers[name] = value; }
         public void AddHeader(string name, string value) { _headers[name] = value; }
         internal IEnumerable<KeyValuePair<string, string>> Headers => _headers;
-        public void Abort() { _abort.Cancel(); }
 
         public HTTPRequest Send()
         {
@@ -93,17 +90,15 @@ namespace BestHTTP
                         message.Content.Headers.TryAddWithoutValidation(h.Key, h.Value);
                     }
                 if (Cookies.Count > 0) message.Headers.TryAddWithoutValidation("Cookie", string.Join("; ", Cookies.Select(c => c.Name + "=" + c.Value)));
-                using var timeout = CancellationTokenSource.CreateLinkedTokenSource(_abort.Token);
-                timeout.CancelAfter(HTTPManager.RequestTimeout);
+                using var timeout = new CancellationTokenSource(HTTPManager.RequestTimeout);
                 HttpResponseMessage r = await client.SendAsync(message, timeout.Token);
                 byte[] data = await r.Content.ReadAsByteArrayAsync(timeout.Token);
-                response = new HTTPResponse { StatusCode = (int)r.StatusCode, Message = r.ReasonPhrase, Data = data, DataAsText = Encoding.UTF8.GetString(data) };
+                response = new HTTPResponse { StatusCode = (int)r.StatusCode, Message = r.ReasonPhrase, DataAsText = Encoding.UTF8.GetString(data) };
                 state = HTTPRequestStates.Finished;
             }
             catch (OperationCanceledException ex)
             {
-                state = _abort.IsCancellationRequested ? HTTPRequestStates.Aborted
-                    : ex.InnerException is TimeoutException ? HTTPRequestStates.ConnectionTimedOut : HTTPRequestStates.TimedOut;
+                state = ex.InnerException is TimeoutException ? HTTPRequestStates.ConnectionTimedOut : HTTPRequestStates.TimedOut;
             }
             catch (Exception ex)
             {
@@ -213,6 +208,5 @@ namespace BestHTTP.WebSocket
         }
 
         public void Send(byte[] data) { _socket.SendAsync(data, WebSocketMessageType.Binary, true, CancellationToken.None).Wait(); }
-        public void Close() { _socket.CloseAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None).Wait(); }
     }
 }

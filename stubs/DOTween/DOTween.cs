@@ -9,8 +9,8 @@ using UnityEngine.UI;
 namespace DG.Tweening
 {
     public delegate void TweenCallback();
-    public enum Ease { Unset, Linear, InSine, OutSine, InOutSine, InQuad, OutQuad, InOutQuad, InCubic, OutCubic, OutElastic, OutBounce }
-    public enum RotateMode { Fast, FastBeyond360, WorldAxisAdd, LocalAxisAdd }
+    public enum Ease { Linear, InSine, OutQuad, OutCubic, OutElastic, OutBounce }
+    public enum RotateMode { Fast, FastBeyond360, WorldAxisAdd }
 
     public abstract class Tween
     {
@@ -133,11 +133,6 @@ namespace DG.Tweening
             {
                 case Ease.Linear: return t;
                 case Ease.InSine: return 1 - (float)Math.Cos(t * Math.PI / 2);
-                case Ease.OutSine: return (float)Math.Sin(t * Math.PI / 2);
-                case Ease.InOutSine: return -((float)Math.Cos(Math.PI * t) - 1) / 2;
-                case Ease.InQuad: return t * t;
-                case Ease.InOutQuad: return t < 0.5f ? 2 * t * t : 1 - (float)Math.Pow(-2 * t + 2, 2) / 2;
-                case Ease.InCubic: return t * t * t;
                 case Ease.OutCubic: return 1 - (float)Math.Pow(1 - t, 3);
                 case Ease.OutElastic:
                     {
@@ -219,7 +214,6 @@ namespace DG.Tweening
             }, e =>
             {
                 Quaternion q = mode == RotateMode.WorldAxisAdd ? Quaternion.Euler(endValue * e) * startRot
-                    : mode == RotateMode.LocalAxisAdd ? startRot * Quaternion.Euler(endValue * e)
                     : Quaternion.Euler(from + delta * e);
                 if (local) t.localRotation = q; else t.rotation = q;
             });

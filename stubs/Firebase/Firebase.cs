@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace Firebase
 {
-    public enum DependencyStatus { Available, UnavailableDisabled, UnavailableInvalid, UnavailableMissing, UnavailablePermission, UnavailableUpdating, UnavailableUpdaterequired, UnavailableOther }
+    public enum DependencyStatus { Available, UnavailableOther }
 
     public class FirebaseApp
     {

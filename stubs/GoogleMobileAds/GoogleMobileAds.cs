@@ -29,7 +29,7 @@ namespace GoogleMobileAds.Api
         public static readonly AdSize Banner = new AdSize(320, 50);
     }
 
-    public enum AdPosition { Top, Bottom }
+    public enum AdPosition { Bottom }
 
     public class AdFailedToLoadEventArgs : EventArgs { public string Message { get; set; } }
     public class Reward : EventArgs { }
@@ -45,14 +45,13 @@ namespace GoogleMobileAds.Api
         public event EventHandler<AdFailedToLoadEventArgs> OnAdFailedToLoad;
         public bool IsShowing { get; private set; }
         public bool IsDestroyed { get; private set; }
-        public AdPosition Position { get; private set; }
 
-        public BannerView(string adUnitId, AdSize size, AdPosition position) { _size = size; Position = position; All.Add(this); }
+        public BannerView(string adUnitId, AdSize size, AdPosition position) { _size = size; All.Add(this); }
         public void LoadAd(AdRequest request) => Host.Post(() => { IsShowing = !IsDestroyed; OnAdLoaded?.Invoke(this, EventArgs.Empty); });
         public void Show() { IsShowing = true; }
+        public void SetPosition(AdPosition position) { }
         public void Hide() { IsShowing = false; }
         public void Destroy() { IsShowing = false; IsDestroyed = true; }
-        public void SetPosition(AdPosition position) { Position = position; }
         /// <summary>The banner's height in screen pixels, its size scaled to the screen width.</summary>
         public float GetHeightInPixels() => _size.Height * Screen.width / 360f;
     }

@@ -18,12 +18,11 @@ namespace PaperPlaneTools
         public static Alert Shown { get; private set; }
         static Alert() { Host.Resetting += () => Shown = null; }
 
-        public string Title { get; }
         public string Message { get; }
         public readonly List<(string title, Action action)> Buttons = new List<(string, Action)>();
         Action _dismiss;
 
-        public Alert(string title, string message) { Title = title; Message = message; }
+        public Alert(string title, string message) { Message = message; }
         public Alert SetPositiveButton(string title, Action action) { Buttons.Add((title, action)); return this; }
         public Alert SetNegativeButton(string title, Action action) { Buttons.Add((title, action)); return this; }
         public Alert SetNeutralButton(string title, Action action) { Buttons.Add((title, action)); return this; }

@@ -89,7 +89,6 @@ namespace Server
 
         public void Dispose() { try { _listener.Close(); } catch (ObjectDisposedException) { } }
 
-        public string[] Paths => Received.Select(r => r.path).ToArray();
         public string[] OwnedOf(string socialId) { lock (_lock) return _accounts.FirstOrDefault(a => a.SocialId == socialId)?.Owned?.ToArray(); }
         public int CouponsOf(string socialId) { lock (_lock) return _accounts.FirstOrDefault(a => a.SocialId == socialId)?.Coupons ?? 0; }
         public void SetCoupons(string socialId, int coupons) { lock (_lock) _accounts.First(a => a.SocialId == socialId).Coupons = coupons; }

@@ -3,14 +3,13 @@ using UnityEngine;
 
 namespace TapticPlugin
 {
-    public enum ImpactFeedback { Light, Medium, Heavy }
+    public enum ImpactFeedback { Light }
 
     public static class TapticManager
     {
         public static bool Supported { get; set; }
-        public static int Impacts { get; private set; }
-        static TapticManager() { Host.Resetting += () => { Supported = false; Impacts = 0; }; }
+        static TapticManager() { Host.Resetting += () => { Supported = false; }; }
         public static bool IsSupport() => Supported;
-        public static void Impact(ImpactFeedback feedback) { Impacts++; }
+        public static void Impact(ImpactFeedback feedback) { }
     }
 }

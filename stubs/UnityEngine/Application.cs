@@ -10,10 +10,10 @@ using System.Text;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform { LinuxPlayer, WindowsPlayer, OSXPlayer, Android, IPhonePlayer }
-    public enum SystemLanguage { English, Korean, Japanese, German, French, Chinese, Unknown }
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-    public enum LogType { Error, Assert, Warning, Log, Exception }
+    public enum RuntimePlatform { LinuxPlayer, Android, IPhonePlayer }
+    public enum SystemLanguage { English, Korean, Japanese, German }
+    public enum NetworkReachability { NotReachable, ReachableViaLocalAreaNetwork }
+    public enum LogType { Error, Log, Exception }
 
     public static class Application
     {
@@ -30,10 +30,9 @@ namespace UnityEngine
         public static int targetFrameRate { get; set; }
         /// <summary>Every address OpenURL was given, in order.</summary>
         public static readonly List<string> OpenedUrls = new List<string>();
-        public static bool QuitRequested { get; private set; }
 
         public static void OpenURL(string url) { OpenedUrls.Add(url); Console.WriteLine("[OpenURL] " + url); }
-        public static void Quit() { QuitRequested = true; }
+        public static void Quit() { }
         public static void CancelQuit() { }
 
         internal static void Raise(string message, string stack, LogType type) => logMessageReceived?.Invoke(message, stack, type);
@@ -46,7 +45,6 @@ namespace UnityEngine
                 systemLanguage = SystemLanguage.English;
                 internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
                 OpenedUrls.Clear();
-                QuitRequested = false;
                 logMessageReceived = null;
             };
         }
@@ -94,9 +92,7 @@ namespace UnityEngine
 
         public static bool HasKey(string key) => Values().ContainsKey(key);
         public static string GetString(string key, string defaultValue = "") => Values().TryGetValue(key, out string v) ? v : defaultValue;
-        public static int GetInt(string key, int defaultValue = 0) => int.TryParse(GetString(key, null), out int v) ? v : defaultValue;
         public static void SetString(string key, string value) { Values()[key] = value ?? ""; Save(); }
-        public static void SetInt(string key, int value) => SetString(key, value.ToString());
         public static void Save()
         {
             Directory.CreateDirectory(Application.persistentDataPath);

@@ -492,7 +492,7 @@ namespace UnityEngine
         }
     }
 
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+    public enum TouchPhase { Began, Stationary, Ended, Canceled }
 
     public struct Touch
     {
@@ -500,7 +500,7 @@ namespace UnityEngine
         public Vector2 position;
     }
 
-    public enum KeyCode { None = 0, Escape = 27, F = 102, I = 105, J = 106 }
+    public enum KeyCode { Escape = 27, F = 102, I = 105, J = 106 }
 
     public static class Input
     {

@@ -9,7 +9,7 @@ using System.Reflection;
 namespace UnityEngine
 {
     public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
-    public enum Space { World, Self }
+    public enum Space { Self }
 
     public class Object
     {
@@ -30,12 +30,9 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original) where T : Object => (T)Host.Clone(original, null, null, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Host.Clone(original, position, rotation, null);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Host.Clone(original, position, rotation, parent);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Host.Clone(original, null, null, parent);
 
         /// <summary>Takes effect at the end of the frame.</summary>
         public static void Destroy(Object obj) { if (obj != null) Host.DestroyLater(obj, 0); }
-        public static void Destroy(Object obj, float delay) { if (obj != null) Host.DestroyLater(obj, delay); }
         public static void DontDestroyOnLoad(Object obj)
         {
             GameObject go = obj as GameObject ?? (obj as Component)?.gameObject;
@@ -73,7 +70,6 @@ namespace UnityEngine
 
         public bool activeSelf => _active;
         public bool activeInHierarchy => !_destroyed && _active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
-        public GameObject gameObject => this;
 
         public void SetActive(bool value)
         {
@@ -93,9 +89,6 @@ namespace UnityEngine
             return c;
         }
         public T GetComponent<T>() => transform.GetComponent<T>();
-        public Component GetComponent(Type t) => _components.FirstOrDefault(t.IsInstanceOfType);
-        public T GetComponentInChildren<T>() => transform.GetComponentInChildren<T>();
-        public T[] GetComponentsInChildren<T>() => transform.GetComponentsInChildren<T>();
         public void SendMessage(string method, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => transform.SendMessage(method, value, options);
         public void SendMessage(string method, SendMessageOptions options) => transform.SendMessage(method, null, options);
 
@@ -120,7 +113,6 @@ namespace UnityEngine
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
         public override string name { get => gameObject.name; set => gameObject.name = value; }
-        public string tag { get => gameObject.tag; set => gameObject.tag = value; }
         public bool CompareTag(string t) => gameObject.tag == t;
 
         public T GetComponent<T>() => gameObject._components.OfType<T>().FirstOrDefault(c => (c as Object) != null);
@@ -146,7 +138,6 @@ namespace UnityEngine
             if (!found && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + method + " has no receiver!");
         }
-        public void SendMessage(string method, SendMessageOptions options) => SendMessage(method, null, options);
 
         internal virtual Component CloneFor(GameObject go)
         {
@@ -201,14 +192,9 @@ namespace UnityEngine
             return new Vector3(s.x == 0 ? 0 : v.x / s.x, s.y == 0 ? 0 : v.y / s.y, s.z == 0 ? 0 : v.z / s.z);
         }
 
-        public void Rotate(Vector3 eulers, Space space = Space.Self)
-        {
-            Quaternion q = Quaternion.Euler(eulers);
-            if (space == Space.Self) localRotation = localRotation * q; else rotation = q * rotation;
-        }
+        public void Rotate(Vector3 eulers, Space space = Space.Self) { localRotation = localRotation * Quaternion.Euler(eulers); }
 
         public void LookAt(Vector3 target, Vector3 up) => rotation = Quaternion.LookRotation(target - position, up);
-        public void LookAt(Vector3 target) => LookAt(target, Vector3.up);
 
         /// <summary>A direct child by name, or a path "a/b".</summary>
         public Transform Find(string path)
@@ -277,7 +263,6 @@ namespace UnityEngine
         }
         public void StopCoroutine(Coroutine c) => Host.StopCoroutines(this, c, null, null);
         public void StopCoroutine(IEnumerator e) => Host.StopCoroutines(this, null, e, null);
-        public void StopCoroutine(string name) => Host.StopCoroutines(this, null, null, name);
         public void Invoke(string methodName, float time) => Host.Schedule(time, true, () => { if (this != null) Host.Call(this, methodName, null); });
 
         internal override Component CloneFor(GameObject go)
@@ -312,6 +297,5 @@ namespace UnityEngine
     {
         public bool isDone { get; internal set; }
         public bool allowSceneActivation { get; set; } = true;
-        public float progress => isDone ? 1f : 0.9f;
     }
 }

@@ -48,8 +48,6 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Collider collider { get; internal set; }
-        public Vector3 point { get; internal set; }
-        public float distance { get; internal set; }
         public Transform transform => collider?.transform;
     }
 
@@ -85,7 +83,7 @@ namespace UnityEngine
                 if (!miss && tmin < best)
                 {
                     best = tmin;
-                    hit = new RaycastHit { collider = c, distance = tmin, point = origin + d * tmin };
+                    hit = new RaycastHit { collider = c };
                 }
             }
             return hit.collider != null;

@@ -18,7 +18,6 @@ namespace UnityEngine
     /// <summary>Materials are per-renderer copies, made on first access as in the engine.</summary>
     public class Renderer : Component
     {
-        public bool enabled { get; set; } = true;
         Material[] _materials = { new Material("Default-Material") };
         Renderer _owner;
 
@@ -53,10 +52,9 @@ namespace UnityEngine
 
     public class AudioSource : Behaviour
     {
-        public bool isPlaying { get; private set; }
         public int PlayCount { get; private set; }
-        public void Play() { isPlaying = true; PlayCount++; }
-        public void Stop() { isPlaying = false; }
+        public void Play() { PlayCount++; }
+        public void Stop() { }
     }
 
     public class ParticleSystem : Component
@@ -108,7 +106,6 @@ namespace UnityEngine
     {
         Dictionary<string, List<(float time, string message)>> _events = new Dictionary<string, List<(float, string)>>();
         List<string> _pending = new List<string>();
-        Dictionary<string, int> _integers = new Dictionary<string, int>();
 
         public void AddEvent(string trigger, float time, string message)
         {
@@ -138,14 +135,13 @@ namespace UnityEngine
             gameObject.SendMessage(message, SendMessageOptions.DontRequireReceiver);
         }
 
-        public void SetInteger(string name, int value) { _integers[name] = value; }
-        public void Rebind() { _integers.Clear(); _pending.Clear(); }
+        public void SetInteger(string name, int value) { }
+        public void Rebind() { _pending.Clear(); }
 
         internal override Component CloneFor(GameObject go)
         {
             var a = (Animator)base.CloneFor(go);
             a._pending = new List<string>();
-            a._integers = new Dictionary<string, int>();
             return a;
         }
     }

@@ -13,7 +13,7 @@ namespace Snow.User
     public class UserDataManager : Singleton<UserDataManager>
     {
         /// <summary>
-        /// Values of _userData.loginType: NONE for a guest, 1 once the platform sign-in succeeded.
+        /// Values of _userData.loginType that the code names: NONE, the guest's.
         /// </summary>
         public static class LoginType
         {
