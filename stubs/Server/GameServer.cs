@@ -1,7 +1,8 @@
 // Stand-in for the game's server (not rebuilt): an in-process HttpListener on 127.0.0.1 that holds
-// accounts in memory (kept in AccountsFile when its creator names one) and answers the member, jumping, purchase, log and ad paths the game calls,
-// and the /jumping socket. Replies are CodeResponse JSON; token-gated paths answer code 101 to an
-// unknown reqToken; encrypted fields use the AES stand-in and the tid prefix the client strips.
+// accounts in memory (kept in AccountsFile when its creator names one) and answers the member,
+// jumping, purchase, log and ad paths the game calls, and the /jumping socket. Replies are
+// CodeResponse JSON; token-gated paths answer code 101 to an unknown reqToken; encrypted fields use
+// the AES stand-in and the tid prefix the client strips.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -59,7 +60,8 @@ namespace Server
         /// <summary>Held before answering purchase/item this many times (to make a client time out).</summary>
         public TimeSpan PurchaseItemDelay = TimeSpan.Zero;
         public int PurchaseItemDelayCount;
-        /// <summary>Where the accounts are kept across runs: read by Start, written after each answer; null keeps them in memory.</summary>
+        /// <summary>Where the accounts are kept across runs: read by Start, written after each answer;
+        /// null keeps them in memory only.</summary>
         public string AccountsFile;
 
         // ---- what it received ----

@@ -138,7 +138,7 @@ namespace UnityEngine
 
         static Transform CloneTree(Transform t, Dictionary<Object, Object> map)
         {
-            var go = new GameObject(true) { name = t.name, tag = t.gameObject.tag, layer = t.gameObject.layer };
+            var go = new GameObject(true) { name = t.name, tag = t.gameObject.tag };
             go._active = t.gameObject._active;
             map[t.gameObject] = go;
             foreach (Component c in t.gameObject._components)

@@ -54,7 +54,6 @@ namespace UnityEngine
         internal bool _asset;
         public Transform transform { get; internal set; }
         public string tag { get; set; } = "Untagged";
-        public int layer { get; set; }
 
         public GameObject() : this("GameObject") { }
         public GameObject(string name, params Type[] components)
