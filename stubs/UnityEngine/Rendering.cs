@@ -100,8 +100,8 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Keeps its parameters; a trigger the scene gave timed events sends them as
-    /// messages at those times, as an animation clip's events would. "Skip" sends what is left now.</summary>
+    /// <summary>Plays no clips: a trigger the scene gave timed events sends them as messages at
+    /// those times, as an animation clip's events would. "Skip" sends what is left now.</summary>
     public class Animator : Behaviour
     {
         Dictionary<string, List<(float time, string message)>> _events = new Dictionary<string, List<(float, string)>>();
