@@ -92,7 +92,7 @@ namespace Tests
             Assert.True(Host.RunUntil(() => opened != null, 5));
             string[] paths = Paths(server).SkipWhile(p => p != "jumping/open/character").ToArray();
             Assert.Equal(new[] { "jumping/open/character", "jumping/sync/character", "jumping/open/character" }, paths);
-            Assert.Equal(new[] { "0-0", opened }, server.OwnedOf("player-1"));
+            Assert.Equal(new[] { opened, "0-0" }, server.OwnedOf("player-1"));
         }
 
         [Fact]

@@ -197,7 +197,7 @@ namespace Server
                             user.Coupons--;
                         }
                         string id = left[_random.Next(left.Length)];
-                        user.Owned.Add(id);
+                        user.Owned.Insert(0, id);
                         return Ok(new { syncCharacter = false, characterId = id, characterGoods = user.Coupons });
                     }
                 case "purchase/item":
@@ -211,7 +211,7 @@ namespace Server
                             user.Coupons += count;
                             return Ok(new { characterGoods = count, characterId = (string)null });
                         }
-                        if (user.Owned != null && !user.Owned.Contains(PremiumCharacterId)) user.Owned.Add(PremiumCharacterId);
+                        if (user.Owned != null && !user.Owned.Contains(PremiumCharacterId)) user.Owned.Insert(0, PremiumCharacterId);
                         return Ok(new { characterGoods = user.Coupons, characterId = PremiumCharacterId });
                     }
             }
