@@ -15,6 +15,7 @@ public class CharacterDragHandler : MonoBehaviour, IBeginDragHandler, IDragHandl
     public void OnBeginDrag(PointerEventData eventData)
     {
         //드래그 시작했을 때
+        _currentPenguinModel = null;
         var model = _currentPenguin.transform.Find("penguin");
         // A visible regular penguin takes priority over the gacha penguin.
         if (model != null && model.gameObject.activeSelf)

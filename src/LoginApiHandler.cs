@@ -25,7 +25,7 @@ public static class CommonApiHandler
 
     /// <summary>
     /// First login step. It is sent without a token and returns an encrypted key. Only code 0 goes
-    /// on to Login, and every transport failure reports false.
+    /// on to Login; any other code and every transport failure report false.
     /// </summary>
     public static void prepare()
     {
@@ -67,6 +67,10 @@ public static class CommonApiHandler
 
                             // Reached only on code 0 after a successful decrypt.
                             Login(key);
+                        }
+                        else if (onCompleteLogin != null)
+                        {
+                            onCompleteLogin(false);
                         }
 
                         break;
@@ -329,6 +333,10 @@ public static class CommonApiHandler
                     {
                         onCompleteLogin(false);
                     }
+                }
+                else if (onCompleteLogin != null)
+                {
+                    onCompleteLogin(false);
                 }
 
                 break;

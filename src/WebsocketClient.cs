@@ -36,7 +36,10 @@ public class WebsocketClient
         _webSocket.Send(data);
     }
 
-    void Update()
+    /// <summary>
+    /// Not a MonoBehaviour, so the owner calls this every frame.
+    /// </summary>
+    public void Update()
     {
         if (Input.GetKeyDown("i"))
         {

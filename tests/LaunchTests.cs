@@ -108,6 +108,7 @@ namespace Tests
             Assert.False(Enforced(true, "2.0", "1.0.0"));
             Assert.False(Enforced(true, "2.0.0", "1.0"));
             Assert.True(Enforced(true, "1.3.0", "1.2.3"));
+            Assert.True(Enforced(true, "1.3.0", "1.2.10"));
             Application.version = "1.0.0";
         }
 

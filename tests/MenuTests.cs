@@ -156,11 +156,22 @@ namespace Tests
             Click("EggButton");
             Assert.True(Active("NetworkFailPopUp"));
             Click("NetworkFailOk");
+            Click("EggButton");
+            Click("NetworkFailPopUpCancel");
+            Assert.False(Active("NetworkFailPopUp"));
             Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 
             Click("EggButton");
             Assert.True(Active("NotEnoughPopUp"));
             Click("NotEnoughClose");
+
+            // A coupon the server does not hold fails and returns to the egg
+            Game.GameData.cupponCount = 1;
+            Click("EggButton");
+            Host.RunFor(3);
+            Assert.True(Active("NetworkFailPopUp"));
+            Assert.True(Active("GachaStep1"));
+            Click("NetworkFailOk");
 
             server.SetCoupons("player-1", 2);
             Game.GameData.cupponCount = 2;
@@ -173,6 +184,14 @@ namespace Tests
             Assert.Equal(1, server.CouponsOf("player-1"));
             Assert.Equal(100, (long)Game.GameData.gemCount);
             Assert.True(Active("GachaStep4"));
+
+            // A Try Again that cannot reach the server keeps the hatched penguin
+            string hatched = Game.GameData.ownCharacterList[0];
+            server.Dispose();
+            Click("TryAgainButton");
+            Host.RunFor(3);
+            Assert.Equal(hatched, (string)Game.GameData.ownCharacterList[0]);
+            Assert.True(Active("GachaStep1"));
         }
 
         [Fact]

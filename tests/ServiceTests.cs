@@ -250,6 +250,12 @@ namespace Tests
             Assert.True(g.FinishTutorial);
             Assert.Equal(new[] { "0-0", "1-0", "90-0" }, g.ownCharacterList.Select(s => (string)s));
             Assert.Equal("0-0,1-0,90-0", DataManager.Instance.GetOwnPenguinList());
+
+            // An unreadable list file starts again from "0-0", also for a server that asks for it
+            File.WriteAllText(Path.Combine(Application.persistentDataPath, "sn001.bf"), "unreadable");
+            var server = Launch(sameData: true);
+            Assert.Equal(new[] { "0-0" }, Game.GameData.ownCharacterList.Select(s => (string)s));
+            Assert.Equal(new[] { "0-0" }, server.OwnedOf("player-1"));
         }
 
         [Fact]
@@ -293,6 +299,11 @@ namespace Tests
             Assert.False(File.Exists(Path.Combine(ads, "stale.png")));
             Assert.True(DataManager.Instance.AdsDataList[0].downloaded);
             Assert.True(File.Exists(Path.Combine(ads, DataManager.Instance.AdsDataList[0].localPath)));
+
+            // Long urls of one folder keep files of their own
+            string Long(string name) => server.BaseUrl + "ads/spring-campaign-video-" + name + ".mp4";
+            DataManager.Instance.SetADList(new[] { new AdsResult { contentType = 1, url = Long("first"), link = "" }, new AdsResult { contentType = 1, url = Long("second"), link = "" } });
+            Assert.NotEqual(DataManager.Instance.AdsDataList[0].localPath, DataManager.Instance.AdsDataList[1].localPath);
         }
     }
 }

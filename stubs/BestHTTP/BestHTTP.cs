@@ -165,19 +165,24 @@ namespace BestHTTP.WebSocket
         {
             foreach (var h in InternalRequest.Headers) _socket.Options.SetRequestHeader(h.Key, h.Value);
             _socket.Options.CollectHttpResponseDetails = true;
+            // The handshake counts as a request in flight, so frames wait for it as for HTTP.
+            int epoch = Host.BeginRequest();
+            bool opened = false;
             Task.Run(async () =>
             {
                 try
                 {
                     await _socket.ConnectAsync(HTTPManager.Map(_uri), CancellationToken.None);
-                    Host.Post(() => OnOpen?.Invoke(this));
+                    opened = true;
+                    Host.EndRequest(epoch, () => OnOpen?.Invoke(this));
                     await Receive();
                 }
                 catch (Exception ex)
                 {
                     if (_socket.HttpStatusCode != 0)
                         InternalRequest.Response = new HTTPResponse { StatusCode = (int)_socket.HttpStatusCode, Message = _socket.HttpStatusCode.ToString() };
-                    Host.Post(() => OnError?.Invoke(this, ex));
+                    if (opened) Host.Post(() => OnError?.Invoke(this, ex));
+                    else Host.EndRequest(epoch, () => OnError?.Invoke(this, ex));
                 }
             });
         }

@@ -40,7 +40,7 @@ namespace Snow.Api
                           {
                               // The server asked for the client list first. After a successful
                               // upload the same request is repeated with the same arguments; a
-                              // failed upload does not repeat it.
+                              // failed upload does not repeat it and reports failure.
                               if (resp.result.syncCharacter)
                               {
                                   CommonApiHandler.SyncCharacter(result =>
@@ -48,6 +48,10 @@ namespace Snow.Api
                                       if (result)
                                       {
                                           OpneCharacter(reopen, preId, useGoods, onOpenCharacter);
+                                      }
+                                      else if (onOpenCharacter != null)
+                                      {
+                                          onOpenCharacter(false, null, 0);
                                       }
                                   });
                               }
@@ -75,6 +79,10 @@ namespace Snow.Api
                                   // check success before using them.
                                   onOpenCharacter(false, null, 0);
                               }
+                          }
+                          else if (onOpenCharacter != null)
+                          {
+                              onOpenCharacter(false, null, 0);
                           }
 
                           break;

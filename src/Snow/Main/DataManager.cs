@@ -157,11 +157,11 @@ namespace Snow.Main
 
             Singleton<GameManager>.Instance.GameData.ownCharacterList = new List<ObscuredString>();
 
-            // The CharacterIds flag marks that the owned-list file was written. Without it, the
-            // list starts with "0-0" and is saved at once.
-            if (ObscuredPrefs.HasKey(CharacterIdList))
+            // The CharacterIds flag marks that the owned-list file was written. Without it, or when
+            // the file cannot be read, the list starts with "0-0" and is saved at once.
+            var list = ObscuredPrefs.HasKey(CharacterIdList) ? LoadString(ownName) : null;
+            if (list != null)
             {
-                var list = LoadString(ownName);
                 for (int i = 0; i < list.Count; i++)
                 {
                     Singleton<GameManager>.Instance.GameData.ownCharacterList.Add(list[i]);
@@ -480,16 +480,16 @@ namespace Snow.Main
 
         /// <summary>
         /// Builds the same comma-separated form that SetPenguinList reads, e.g. ["0-0","a"] becomes
-        /// "0-0,a". With no saved list it returns the same "0-0" default that InitGameData seeds.
+        /// "0-0,a". With no saved list, or one that cannot be read, it returns the same "0-0"
+        /// default that InitGameData seeds.
         /// </summary>
         public string GetOwnPenguinList()
         {
             var sb = new StringBuilder();
 
-            if (ObscuredPrefs.HasKey(CharacterIdList))
+            var list = ObscuredPrefs.HasKey(CharacterIdList) ? LoadString(ownName) : null;
+            if (list != null)
             {
-                var list = LoadString(ownName);
-
                 for (int i = 0; i < list.Count; i++)
                 {
                     sb.Append(list[i]);
@@ -607,9 +607,10 @@ namespace Snow.Main
             }
             url = url.Replace("/", "_");
 
+            // Long urls keep their last 40 characters, where ads of one host and folder differ.
             if (url.Length > 50)
             {
-                url = url.Substring(0, 40);
+                url = url.Substring(url.Length - 40);
             }
 
             return url;

@@ -86,7 +86,9 @@ namespace Snow.Main
                
                 StreamVideo.Instance.Url = localPath;
 
-                // ShowMovie runs once the player reports whether preparation succeeded.
+                // ShowMovie runs once the player reports whether preparation succeeded. The earlier
+                // subscription is dropped first, so it runs once per Show.
+                StreamVideo.Instance.Prepared -= ShowMovie;
                 StreamVideo.Instance.Prepared += ShowMovie;
                 StartCoroutine(StreamVideo.Instance.PreParePlayer());
             }

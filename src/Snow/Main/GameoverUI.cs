@@ -53,6 +53,7 @@ namespace Snow.Main
 		
 		public void Show()
 		{
+			GameOverPanel.SetActive(true);
 			UIController.Instance.ShowScore(NewRecordInGOGO, BestScoreInGOGO, NewRecordInGOText, BestScoreInGOText);
 
 			RestartButton.interactable = true;

@@ -207,7 +207,11 @@ namespace Snow.Main {
                     bottleGo.transform.SetParent(gachaPrefabIns.transform.Find("Penguin"), false);
                 } else {
                     // Failure undoes everything set up above and returns to step 1 with the egg
-                    // button.
+                    // button. A failed retry gives back the character it removed.
+                    if (retry) {
+                        ShopManager.Instance.UnlockPenguin(gachaPenguin);
+                    }
+                    GameManager.Instance.GameStatus = GameStauts.SHOP;
                     Physics.gravity = initGravity;
                     Destroy(gachaPrefabIns);
                     Destroy(_gachaStep3Ins);

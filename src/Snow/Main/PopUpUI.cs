@@ -168,7 +168,7 @@ namespace Snow.Main {
             onDialogClosed = null;
             onDialogCancled = null;
             if (_currentGo != null) {
-                _pickGo.SetActive(false);
+                _currentGo.SetActive(false);
             }
         }
 

@@ -49,6 +49,7 @@ namespace Snow.Main
             {
                 StopCoroutine(_coroutine);
             }
+            ExitButton.SetActive(false);
         }
 
         /// <summary>

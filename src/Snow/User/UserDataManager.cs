@@ -219,8 +219,9 @@ namespace Snow.User
 
         /// <summary>
         /// Only three-part versions count. Any other shape on either side means no block. Parts are
-        /// weighted 100/10/1, so "1.2.3" gives 123 and "1.3.0" gives 130. The app is blocked when
-        /// its number is below the required one. A non-numeric part makes int.Parse throw.
+        /// weighted 1000000/1000/1, so "1.2.10" gives 1002010 and "1.3.0" gives 1003000, and each
+        /// part may run to 999. The app is blocked when its number is below the required one. A
+        /// non-numeric part makes int.Parse throw.
         /// </summary>
         public bool isEnforceUpdate()
         {
@@ -233,7 +234,7 @@ namespace Snow.User
             if (enforceVersionCode.Length != 3)
                 return false;
 
-            int enforceVersion = int.Parse(enforceVersionCode[0]) * 100 + int.Parse(enforceVersionCode[1]) * 10 + int.Parse(enforceVersionCode[2]);
+            int enforceVersion = int.Parse(enforceVersionCode[0]) * 1000000 + int.Parse(enforceVersionCode[1]) * 1000 + int.Parse(enforceVersionCode[2]);
 
             var appVersion = UnityEngine.Application.version;
             var currentVersionCode = appVersion.Split('.');
@@ -241,7 +242,7 @@ namespace Snow.User
             if (currentVersionCode.Length != 3)
                 return false;
 
-            int currentVersion = int.Parse(currentVersionCode[0]) * 100 + int.Parse(currentVersionCode[1]) * 10 + int.Parse(currentVersionCode[2]);
+            int currentVersion = int.Parse(currentVersionCode[0]) * 1000000 + int.Parse(currentVersionCode[1]) * 1000 + int.Parse(currentVersionCode[2]);
 
             return currentVersion < enforceVersion;
         }

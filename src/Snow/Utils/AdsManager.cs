@@ -63,7 +63,11 @@ namespace Snow.Utils
         {
 
             // Initialize the Google Mobile Ads SDK.
+#if UNITY_IPHONE
+            string appUnitId = iosReleaseAppId;
+#else
             string appUnitId = androidReleaseAppId;
+#endif
             appUnitId = appUnitId.Trim();
 
             MobileAds.Initialize(appUnitId);
@@ -121,12 +125,17 @@ namespace Snow.Utils
 #if UNITY_ANDROID
             string adUnitId = devMode ? androidBannerUnitIdDev : androidBannerUnitId;
 #elif UNITY_IPHONE
-            string adUnitId = iosBannerUnitId;
+            string adUnitId = devMode ? iosBannerUnitIdDev : iosBannerUnitId;
 #else
            string adUnitId = "unexpected_platform";
 #endif
             adUnitId = adUnitId.Trim();
 
+            // Clean up a banner still shown before replacing it
+            if (bannerView != null)
+            {
+                bannerView.Destroy();
+            }
 
             bannerView = new BannerView(adUnitId, AdSize.Banner, AdPosition.Bottom);
 
@@ -173,7 +182,7 @@ namespace Snow.Utils
 #if UNITY_ANDROID
             string adUnitId = devMode ? androidMainUnitIdDev : androidMainUnitId;
 #elif UNITY_IPHONE
-            string adUnitId = iosMainUnitId;
+            string adUnitId = devMode ? iosMainUnitIdDev : iosMainUnitId;
 #else
             string adUnitId = "unexpected_platform";
 #endif
@@ -226,6 +235,7 @@ namespace Snow.Utils
             if (interstitial != null)
             {
                 interstitial.Destroy();
+                interstitial = null;
             }
         }
 
@@ -255,7 +265,7 @@ namespace Snow.Utils
 #if UNITY_ANDROID
             string adUnitId = devMode ? androidRewardUnitIdDev : androidRewardUnitId;
 #elif UNITY_IPHONE
-            string adUnitId = iosRewardUnitId;
+            string adUnitId = devMode ? iosRewardUnitIdDev : iosRewardUnitId;
 #else
             string adUnitId = "unexpected_platform";
 #endif

@@ -51,6 +51,7 @@ namespace Snow.Utils
         {
             if (!GameManager.Instance.GameData.enableSound)
                 return;
+            CanclePrepare();
             prepareCoroutine = StartCoroutine(Preparing());
         }
         IEnumerator Preparing()
@@ -68,15 +69,16 @@ namespace Snow.Utils
         {
             if (prepareCoroutine != null)
             {
-                preparing.Stop();
+                if (preparing != null)
+                    preparing.Stop();
                 StopCoroutine(prepareCoroutine);
             }
         }
         public void Jumping()
         {
+            CanclePrepare();
             if (!GameManager.Instance.GameData.enableSound)
                 return;
-            CanclePrepare();
             if (jumping != null)
                 jumping.Play();
         }

@@ -94,7 +94,7 @@ namespace Snow.Utils {
             // The emission module is a struct view, but assigning through the copy still updates
             // the particle system.
             var emission = particleSystem.emission;
-            if (!emission.enabled) {
+            if (emission.enabled != enable) {
                 emission.enabled = enable;
             }
         }

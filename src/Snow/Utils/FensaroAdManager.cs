@@ -52,22 +52,24 @@ namespace Snow.Utils
                 return;
             }
             WebClient client = new WebClient();
+            // The entry is kept for this download, since a later DownloadAd may change _playIndex.
+            AdsData adsData = DataManager.Instance.AdsDataList[_playIndex];
             client.DownloadFileCompleted += (sender, args) =>
             {
                 var tmpAdsDataList = DataManager.Instance.AdsDataList;
 
                 if (args.Cancelled == true)
                 {
-                    DataManager.Instance.AdsDataList[_playIndex].SetDownloaded(false);
+                    adsData.SetDownloaded(false);
                 }
                 else if (args.Error != null)
                 {
                     Debug.LogError("DownloadFileCompleted : Error : " + args.Error.Message);
-                    DataManager.Instance.AdsDataList[_playIndex].SetDownloaded(false);
+                    adsData.SetDownloaded(false);
                 }
                 else
                 {
-                    DataManager.Instance.AdsDataList[_playIndex].SetDownloaded(true);
+                    adsData.SetDownloaded(true);
                 }
             };
             client.DownloadFileAsync(new Uri(url), localPath);

@@ -245,6 +245,18 @@ namespace Snow.Utils
             SetLanguage();
         }
 
+        /// <summary>
+        /// Unloads the bundle, keeping the sprites already in use, so a later instance can load it
+        /// again.
+        /// </summary>
+        private void OnDestroy()
+        {
+            if (_assetBundle != null)
+            {
+                _assetBundle.Unload(false);
+            }
+        }
+
         private void SetLanguage()
         {
             // Any language other than Korean or Japanese falls back to English.
@@ -263,7 +275,7 @@ namespace Snow.Utils
             
             string path = LOCALIZATION_BUNDLE + language;
 
-            // The bundle stays referenced in _assetBundle and is not unloaded here.
+            // The bundle stays referenced in _assetBundle until OnDestroy unloads it.
             _assetBundle = AssetBundle.LoadFromFile(Path.Combine(Application.streamingAssetsPath, path));
 
             // On failure every Image keeps the sprite assigned in the scene.

@@ -22,6 +22,17 @@ namespace Snow.Scripts.multi
         }
 
         /// <summary>
+        /// Hands each frame to the client, which reads its command keys there.
+        /// </summary>
+        void Update()
+        {
+            if (_websocketClient != null)
+            {
+                _websocketClient.Update();
+            }
+        }
+
+        /// <summary>
         /// Only a successful connection is logged. False does nothing.
         /// </summary>
         public void OnConnected(bool connect)
