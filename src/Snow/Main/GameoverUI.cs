@@ -130,11 +130,11 @@ namespace Snow.Main
 			Rect rect = BounsBarImage.GetPixelAdjustedRect(); 
 			Sprite sprite = BounsBarImage.sprite; 
 			Vector4 vector4 = (sprite == null) ? Vector4.zero : UnityEngine.Sprites.DataUtility.GetOuterUV(sprite); 
-			float num1 = vector4.x; 
-			float num3 = vector4.z; 
-			float num5 = (num3 - num1) * ratio + num1; 
+			float uvLeft = vector4.x; 
+			float uvRight = vector4.z; 
+			float fillEnd = (uvRight - uvLeft) * ratio + uvLeft; 
 	       		
-			var width = num5 * rect.width; 
+			var width = fillEnd * rect.width; 
 			var sliderIndex = CurrentPointIndex.GetComponent<RectTransform>();
 			var pos = sliderIndex.anchoredPosition;
 			pos.x = width - 375;
@@ -145,9 +145,9 @@ namespace Snow.Main
 			if (finalRatio > 1.0f) {
 				finalRatio = 1.0f;
 			}
-			float num6 = (num3 - num1) * finalRatio + num1; 
+			float finalFillEnd = (uvRight - uvLeft) * finalRatio + uvLeft; 
 			
-			width = num6 * rect.width; 
+			width = finalFillEnd * rect.width; 
 			Vector2 finalPosition = new Vector2(width - 375, pos.y);
 			
 			float gap = finalPosition.x - pos.x;
@@ -205,8 +205,8 @@ namespace Snow.Main
 		
 		private void ShowNewRecordBonus() {
 			try {
-				var newRecord = ((string) NewRecordInGOText.text).ToInt32();
-				var bestScore = ((string) BestScoreInGOText.text).ToInt32();
+				var newRecord = NewRecordInGOText.text.ToInt32();
+				var bestScore = BestScoreInGOText.text.ToInt32();
 				// The bonus is the gap between the two displayed numbers. For example, 1200 and
 				// 1000 pay 200 gems.
 				var bonus = Math.Abs(newRecord - bestScore);

@@ -43,7 +43,7 @@ namespace Snow.Main
 			if (GemCount != null) {
 				// Reads the label back as a 32-bit int, so the result is whatever SetGemCount last
 				// wrote.
-				return (((string)GemCount.text).ToInt32());
+				return GemCount.text.ToInt32();
 			}
 			return 0;
 		}

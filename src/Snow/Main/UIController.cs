@@ -3,7 +3,6 @@ using DG.Tweening;
 using Snow.Utils;
 using System;
 using System.Collections;
-using System.Runtime.CompilerServices;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -73,18 +72,17 @@ namespace Snow.Main
         protected override void Awake()
         {
             base.Awake();
-            float d = 0f;
-            bool flag = (float)Screen.height < 1920f;
-            if (flag)
+            float offScreen = 0f;
+            if (Screen.height < 1920)
             {
-                d = 960f;
+                offScreen = 960f;
             }
             else
             {
-                d = Screen.height / 2 + 100f;
+                offScreen = Screen.height / 2 + 100f;
             }
-            this.InvisibleUnderHeight = -d;
-            this.invisibleTopHeight = d;
+            this.InvisibleUnderHeight = -offScreen;
+            this.invisibleTopHeight = offScreen;
             // The title starts 250 above the hidden line and the score 150 above it, so both begin
             // out of view.
             this.MainNameUI.anchoredPosition = new Vector2(0f, this.invisibleTopHeight + 250f);
@@ -92,8 +90,7 @@ namespace Snow.Main
         }
         public IEnumerator ShowMainMenu(float delay = 0f)
         {
-            bool flag = delay > 0f;
-            if (flag)
+            if (delay > 0f)
             {
                 yield return new WaitForSeconds(delay);
             }
@@ -108,8 +105,7 @@ namespace Snow.Main
         }
         public void HideMainMenu()
         {
-            bool activeSelf = this.MainMenu.activeSelf;
-            if (activeSelf)
+            if (this.MainMenu.activeSelf)
             {
                 this.MainCanvasBackground.enabled = false;
                 Singleton<MainMenuUI>.Instance.Hide();
@@ -143,8 +139,7 @@ namespace Snow.Main
         {
             yield return new WaitForSeconds(0.5f);
             this.ShowGemPanel();
-            bool flag = !this.Continue.activeSelf;
-            if (flag)
+            if (!this.Continue.activeSelf)
             {
                 this.Continue.SetActive(true);
             }
@@ -161,13 +156,11 @@ namespace Snow.Main
         public IEnumerator ShowGameOver(bool showImmediate, bool showBonus, long preHighScore)
         {
             this.MainCanvasBackground.enabled = true;
-            bool flag = !showImmediate;
-            if (flag)
+            if (!showImmediate)
             {
                 yield return new WaitForSeconds(0.2f);
             }
-            bool flag2 = !this.GameOver.activeSelf;
-            if (flag2)
+            if (!this.GameOver.activeSelf)
             {
                 this.GameOver.SetActive(true);
             }
@@ -182,8 +175,7 @@ namespace Snow.Main
         public void HideGameOver()
         {
             this.MainCanvasBackground.enabled = false;
-            bool flag = !this.GameOver.activeSelf;
-            if (!flag)
+            if (this.GameOver.activeSelf)
             {
                 Singleton<GameoverUI>.Instance.Hide();
                 this.HideScore();
@@ -196,15 +188,13 @@ namespace Snow.Main
         public IEnumerator ShowScore()
         {
             this.ScoreUI.anchoredPosition = new Vector2(0f, this.invisibleTopHeight);
-            WaitForSeconds delay = new WaitForSeconds(0.2f);
-            yield return delay;
+            yield return new WaitForSeconds(0.2f);
             this.ScoreUI.DOAnchorPosY(452f, 0.2f, false);
             yield break;
         }
         public void ShowPerfectText()
         {
-            bool flag = this.PerfectTextGO != null;
-            if (flag)
+            if (this.PerfectTextGO != null)
             {
                 // Fades in over 0.1 s, then HideText waits 0.5 s and fades out over 0.4 s, about 1
                 // s in total.
@@ -216,8 +206,7 @@ namespace Snow.Main
         }
         public void MovePerfectText()
         {
-            bool flag = this.PerfectTextGO != null;
-            if (flag)
+            if (this.PerfectTextGO != null)
             {
                 // A zero duration makes the move immediate.
                 this.PerfectTextGO.GetComponent<RectTransform>().DOAnchorPosY(184f, 0f, false);
@@ -225,16 +214,14 @@ namespace Snow.Main
         }
         public void RestorPerfectText()
         {
-            bool flag = this.PerfectTextGO != null;
-            if (flag)
+            if (this.PerfectTextGO != null)
             {
                 this.PerfectTextGO.GetComponent<RectTransform>().DOAnchorPosY(306.7f, 0f, false);
             }
         }
         public void ShowQuickText()
         {
-            bool flag = this.QuickTextGO != null;
-            if (flag)
+            if (this.QuickTextGO != null)
             {
                 this.QuickTextGO.GetComponent<Image>().DOFade(1f, 0.1f).OnComplete(delegate
                 {
@@ -250,24 +237,21 @@ namespace Snow.Main
         }
         public void ChangeSound()
         {
-            bool flag = Singleton<MainMenuUI>.Instance != null;
-            if (flag)
+            if (Singleton<MainMenuUI>.Instance != null)
             {
                 Singleton<MainMenuUI>.Instance.ChangeSound();
             }
         }
         public void ChangeVib()
         {
-            bool flag = Singleton<MainMenuUI>.Instance != null;
-            if (flag)
+            if (Singleton<MainMenuUI>.Instance != null)
             {
                 Singleton<MainMenuUI>.Instance.ChangeVib();
             }
         }
         public void ShowPremium()
         {
-            bool flag = !this.Premium.activeSelf;
-            if (flag)
+            if (!this.Premium.activeSelf)
             {
                 this.Premium.SetActive(true);
             }
@@ -281,7 +265,7 @@ namespace Snow.Main
             this.RestoreBackground();
             // Slides out by a full screen width to the left, and turns the panel off only when the
             // slide ends.
-            this.Premium.GetComponent<RectTransform>().DOAnchorPosX((float)(-Screen.width), 0.2f, false).OnComplete(delegate
+            this.Premium.GetComponent<RectTransform>().DOAnchorPosX(-Screen.width, 0.2f, false).OnComplete(delegate
             {
                 this.Premium.SetActive(false);
             });
@@ -290,8 +274,7 @@ namespace Snow.Main
         {
             // A score equal to the previous best is not a record, so only the best-score row is
             // shown.
-            bool flag = Singleton<GameManager>.Instance.Score <= (long)this._lastHighScore;
-            if (flag)
+            if (Singleton<GameManager>.Instance.Score <= this._lastHighScore)
             {
                 // newRecordGO goes in as the object to hide and bestScoreGO as the one to show.
                 this.ShowHighScore(newRecordGO, bestScoreGO, bestText, Singleton<GameManager>.Instance.GameData.highScore.ToString());
@@ -303,13 +286,11 @@ namespace Snow.Main
         }
         private void ShowHighScore(GameObject disableGo, GameObject enableGo, TextMeshProUGUI text, string score)
         {
-            bool flag = !enableGo.activeSelf;
-            if (flag)
+            if (!enableGo.activeSelf)
             {
                 enableGo.SetActive(true);
             }
-            bool activeSelf = disableGo.activeSelf;
-            if (activeSelf)
+            if (disableGo.activeSelf)
             {
                 disableGo.SetActive(false);
             }
@@ -317,13 +298,11 @@ namespace Snow.Main
         }
         private void ShowAll(GameObject bestGO, GameObject newRecordGO, TextMeshProUGUI recordText, TextMeshProUGUI bestText, string score)
         {
-            bool flag = !bestGO.activeSelf;
-            if (flag)
+            if (!bestGO.activeSelf)
             {
                 bestGO.SetActive(true);
             }
-            bool flag2 = !newRecordGO.activeSelf;
-            if (flag2)
+            if (!newRecordGO.activeSelf)
             {
                 newRecordGO.SetActive(true);
             }
@@ -339,48 +318,45 @@ namespace Snow.Main
         /// </summary>
         private static void CalculateTextWidth(TextMeshProUGUI text, string score)
         {
-            int num = (int)text.fontSize;
+            int fontSize = (int)text.fontSize;
             Vector2 sizeDelta = text.gameObject.GetComponent<RectTransform>().sizeDelta;
-            float num2 = 0f;
-            float num3 = 1.4f;
-            bool flag = num == 29;
-            if (flag)
+            float width = 0f;
+            float scale = 1.4f;
+            if (fontSize == 29)
             {
-                num3 = 1f;
+                scale = 1f;
             }
             for (int i = 0; i < score.Length; i++)
             {
-                char reference = score[i];
-                char c = reference;
-                switch (c)
+                switch (score[i])
                 {
                     case '0':
-                        num2 += 25.9f;
+                        width += 25.9f;
                         break;
                     case '1':
-                        num2 += 12f;
+                        width += 12f;
                         break;
                     case '2':
                     case '3':
-                        num2 += 22.1f;
+                        width += 22.1f;
                         break;
                     case '4':
-                        num2 += 25.2f;
+                        width += 25.2f;
                         break;
                     case '5':
                     case '6':
                     case '7':
                     case '9':
-                        num2 += 21.4f;
+                        width += 21.4f;
                         break;
                     case '8':
-                        num2 += 22.7f;
+                        width += 22.7f;
                         break;
                 }
             }
-            num2 += 15f;
-            num2 *= num3;
-            sizeDelta.x = num2;
+            width += 15f;
+            width *= scale;
+            sizeDelta.x = width;
             text.gameObject.GetComponent<RectTransform>().sizeDelta = sizeDelta;
         }
         public void HideGemPanel()
@@ -390,7 +366,7 @@ namespace Snow.Main
         private void ShowGemPanel()
         {
             this.GemPanel.SetActive(true);
-            Singleton<GemUI>.Instance.SetGemCount((long)Singleton<GameManager>.Instance.GameData.gemCount);
+            Singleton<GemUI>.Instance.SetGemCount(Singleton<GameManager>.Instance.GameData.gemCount);
         }
         public void ShowShop()
         {
@@ -415,8 +391,7 @@ namespace Snow.Main
             this.HideScore();
             this.HideMainMenu();
             this.HideGameOver();
-            bool flag = fromWelcome;
-            if (flag)
+            if (fromWelcome)
             {
                 this.WelcomePanel.SetActive(false);
             }
@@ -426,23 +401,20 @@ namespace Snow.Main
         }
         public void HidePenguins(HideType type)
         {
-            bool flag = !this.Penguins.activeSelf;
-            if (!flag)
+            if (this.Penguins.activeSelf)
             {
                 this.Penguins.SetActive(false);
-                bool flag2 = type == HideType.GAMEOVER;
-                if (flag2)
+                if (type == HideType.GAMEOVER)
                 {
                     base.StartCoroutine(this.ShowScore());
                     // Returning to game over shows it at once, with no bonus slide. It reuses the
                     // saved best, so the record row matches what was shown before the list opened.
-                    base.StartCoroutine(this.ShowGameOver(true, false, (long)this._lastHighScore));
+                    base.StartCoroutine(this.ShowGameOver(true, false, this._lastHighScore));
                 }
                 else
                 {
                     // Any other hide type only turns the list off.
-                    bool flag3 = type == HideType.MAIN;
-                    if (flag3)
+                    if (type == HideType.MAIN)
                     {
                         base.StartCoroutine(this.ShowMainMenu(0f));
                     }
@@ -451,24 +423,21 @@ namespace Snow.Main
         }
         public void DisablePremiumButtons()
         {
-            bool flag = Singleton<PreminumUI>.Instance != null;
-            if (flag)
+            if (Singleton<PreminumUI>.Instance != null)
             {
                 Singleton<PreminumUI>.Instance.DisablePremiumButtons();
             }
         }
         public void EnablePremiumButtons()
         {
-            bool flag = Singleton<PreminumUI>.Instance != null;
-            if (flag)
+            if (Singleton<PreminumUI>.Instance != null)
             {
                 Singleton<PreminumUI>.Instance.EnablePremiumButtons();
             }
         }
         public void SetUpgrade()
         {
-            bool flag = Singleton<MainMenuUI>.Instance != null;
-            if (flag)
+            if (Singleton<MainMenuUI>.Instance != null)
             {
                 Singleton<MainMenuUI>.Instance.SetUpgrade();
             }
@@ -498,8 +467,7 @@ namespace Snow.Main
             // Type 0 plays the full-screen effect over the panel image. Any other type flies gems
             // to the "GemImage" child of GemPanel. Only that path uses startPosition, showText and
             // the callback.
-            bool flag = type == 0;
-            if (flag)
+            if (type == 0)
             {
                 this.GetFishPanel.GetComponent<Image>().enabled = true;
                 base.StartCoroutine(Singleton<GemEffect>.Instance.ShowFullSize(count.ToString()));
@@ -513,8 +481,7 @@ namespace Snow.Main
         }
         public void ShowFensaroAd()
         {
-            bool flag = this.AdPanel != null;
-            if (flag)
+            if (this.AdPanel != null)
             {
                 this.AdPanel.SetActive(true);
                 Singleton<FensaroAdUI>.Instance.AdsData = Singleton<FensaroAdManager>.Instance.GetAdToPlay();
@@ -526,8 +493,7 @@ namespace Snow.Main
         }
         public void HideFensaroAd()
         {
-            bool flag = this.AdPanel != null;
-            if (flag)
+            if (this.AdPanel != null)
             {
                 Singleton<FensaroAdUI>.Instance.Hide();
                 // A new delegate for the same method and target compares equal, so this removes
@@ -547,7 +513,7 @@ namespace Snow.Main
             this.DailyBonus.SetActive(false);
             // The menu button is highlighted only if the player can afford a penguin and the main
             // menu is on screen.
-            if ((long)Singleton<GameManager>.Instance.GameData.gemCount >= Singleton<GameManager>.Instance.GemPerPenguin && this.MainMenu.activeSelf)
+            if (Singleton<GameManager>.Instance.GameData.gemCount >= Singleton<GameManager>.Instance.GemPerPenguin && this.MainMenu.activeSelf)
             {
                 Singleton<MainMenuUI>.Instance.FadeInOutButton();
             }
@@ -560,15 +526,15 @@ namespace Snow.Main
             this.SpinItImage.GetComponent<Button>().interactable = false;
             this.ExitImage.GetComponent<Button>().interactable = false;
             // Range with int arguments excludes the upper bound, giving 5 to 10 full turns.
-            int num = UnityEngine.Random.Range(5, 11);
-            float num2 = UnityEngine.Random.Range(0f, 360f);
+            int turns = UnityEngine.Random.Range(5, 11);
+            float angle = UnityEngine.Random.Range(0f, 360f);
             float duration = UnityEngine.Random.Range(2f, 3f);
-            // The target is an absolute angle, so the wheel ends at num2 degrees whatever its
-            // start. The prize is read from num2, not from the wheel's transform.
-            this.Roulette.rectTransform.DOLocalRotate(new Vector3(0f, 0f, 360f * (float)num + num2), duration, RotateMode.FastBeyond360).SetEase(Ease.OutCubic).OnComplete(delegate
+            // The target is an absolute angle, so the wheel ends at angle degrees whatever its
+            // start. The prize is read from angle, not from the wheel's transform.
+            this.Roulette.rectTransform.DOLocalRotate(new Vector3(0f, 0f, 360f * turns + angle), duration, RotateMode.FastBeyond360).SetEase(Ease.OutCubic).OnComplete(delegate
             {
                 this.ExitImage.GetComponent<Button>().interactable = true;
-                int gemCount = this.GetGem(num2);
+                int gemCount = this.GetGem(angle);
                 Singleton<AudioManager>.Instance.GetBonusFishes();
                 this.ShowGemAnimation(1, gemCount, this.Roulette.rectTransform, delegate
                 {
@@ -585,8 +551,7 @@ namespace Snow.Main
 
         public void SetBannerHeight(bool hide = false)
         {
-            bool flag = hide;
-            if (flag)
+            if (hide)
             {
                 this.bannerBackground.SetActive(false);
             }
@@ -594,26 +559,24 @@ namespace Snow.Main
             {
                 // During play or the tutorial the backdrop is neither shown nor hidden here. It
                 // keeps its current state.
-                bool flag2 = Singleton<GameManager>.Instance.GameStatus != GameStauts.PLAYING && Singleton<GameManager>.Instance.GameStatus != GameStauts.TUTORIAL;
-                if (flag2)
+                if (Singleton<GameManager>.Instance.GameStatus != GameStauts.PLAYING && Singleton<GameManager>.Instance.GameStatus != GameStauts.TUTORIAL)
                 {
                     this.bannerBackground.SetActive(true);
                     // Needs an object named "Canvas" in the scene.
-                    Canvas component = GameObject.Find("Canvas").GetComponent<Canvas>();
+                    Canvas canvas = GameObject.Find("Canvas").GetComponent<Canvas>();
                     Vector2 sizeDelta = this.bannerBackground.GetComponent<RectTransform>().sizeDelta;
                     float bannerHeight = Singleton<AdsManager>.Instance.GetBannerHeight();
                     CDebug.Log("height : " + bannerHeight);
                     // The banner height is divided by the canvas scale factor to convert it to
                     // canvas units. 150 at a scale factor of 2 gives 75.
-                    sizeDelta.y = bannerHeight / component.scaleFactor;
+                    sizeDelta.y = bannerHeight / canvas.scaleFactor;
                     this.bannerBackground.GetComponent<RectTransform>().sizeDelta = sizeDelta;
                 }
             }
         }
         public void ShowTutorial()
         {
-            bool flag = this.Tutorial != null;
-            if (flag)
+            if (this.Tutorial != null)
             {
                 this.Tutorial.SetActive(true);
                 Singleton<TutorialUI>.Instance.ShowUi(TutorialSetp.START);
@@ -621,12 +584,10 @@ namespace Snow.Main
         }
         public void HideTutorial(bool finish)
         {
-            bool flag = this.Tutorial != null;
-            if (flag)
+            if (this.Tutorial != null)
             {
                 this.Tutorial.SetActive(false);
-                bool flag2 = finish;
-                if (flag2)
+                if (finish)
                 {
                     // Finishing marks the tutorial done. Skipping also sets SkipTutorial and saves
                     // it as unfinished.
@@ -656,57 +617,49 @@ namespace Snow.Main
         private int GetGem(float degree)
         {
             int result = 0;
-            bool flag = (double)degree < 22.5;
-            if (flag)
+            if (degree < 22.5f)
             {
                 result = 20;
             }
             else
             {
-                bool flag2 = (double)degree < 67.5;
-                if (flag2)
+                if (degree < 67.5f)
                 {
                     result = 30;
                 }
                 else
                 {
-                    bool flag3 = (double)degree < 112.5;
-                    if (flag3)
+                    if (degree < 112.5f)
                     {
                         result = 10;
                     }
                     else
                     {
-                        bool flag4 = (double)degree < 157.60000610351562;
-                        if (flag4)
+                        if (degree < 157.6f)
                         {
                             result = 50;
                         }
                         else
                         {
-                            bool flag5 = (double)degree < 202.60000610351562;
-                            if (flag5)
+                            if (degree < 202.6f)
                             {
                                 result = 10;
                             }
                             else
                             {
-                                bool flag6 = (double)degree < 247.60000610351562;
-                                if (flag6)
+                                if (degree < 247.6f)
                                 {
                                     result = 30;
                                 }
                                 else
                                 {
-                                    bool flag7 = (double)degree < 292.60000610351562;
-                                    if (flag7)
+                                    if (degree < 292.6f)
                                     {
                                         result = 20;
                                     }
                                     else
                                     {
-                                        bool flag8 = (double)degree < 337.5;
-                                        if (flag8)
+                                        if (degree < 337.5f)
                                         {
                                             result = 10;
                                         }

@@ -31,15 +31,15 @@ namespace Snow.Main
             Vector3 currentPositon = Singleton<BlockGenerator>.Instance.CurrentPositon;
             this.centerPosition = new Vector3((nextPosition.x + currentPositon.x) / 2f, nextPosition.y, (nextPosition.z + currentPositon.z) / 2f);
             // The rotation is snapped back on every move.
-            ShortcutExtensions.DORotate(base.transform, this.initRotation, 0f, RotateMode.Fast);
+            base.transform.DORotate(this.initRotation, 0f, RotateMode.Fast);
             if (init)
             {
                 // init jumps straight to the target; otherwise the camera glides there over 0.5 s.
-                ShortcutExtensions.DOMove(base.transform, this.centerPosition + this.offset, 0f, false);
+                base.transform.DOMove(this.centerPosition + this.offset, 0f, false);
             }
             else
             {
-                ShortcutExtensions.DOMove(base.transform, this.centerPosition + this.offset, 0.5f, false);
+                base.transform.DOMove(this.centerPosition + this.offset, 0.5f, false);
             }
         }
 

@@ -64,18 +64,18 @@ namespace Snow.Main
             // The id must be "characterIndex-materialIndex". With no '-', strArray[1] throws,
             // because SplitId only logs.
             string[] strArray = SplitId(id);
-            Material material = this.GetMaterial(BestHTTP.Extensions.Extensions.ToInt32(strArray[0], 0), BestHTTP.Extensions.Extensions.ToInt32(strArray[1], 0));
-            Transform transform = this.CurrentChar.transform.GetChild(0);
-            if (transform != null)
+            Material material = this.GetMaterial(strArray[0].ToInt32(0), strArray[1].ToInt32(0));
+            Transform model = this.CurrentChar.transform.GetChild(0);
+            if (model != null)
             {
-                SetMaterials(transform.gameObject, material);
+                SetMaterials(model.gameObject, material);
             }
         }
 
         public void ApplyMaterial(GameObject go, string id)
         {
             string[] strArray = SplitId(id);
-            Material material = this.GetMaterial(BestHTTP.Extensions.Extensions.ToInt32(strArray[0], 0), BestHTTP.Extensions.Extensions.ToInt32(strArray[1], 0));
+            Material material = this.GetMaterial(strArray[0].ToInt32(0), strArray[1].ToInt32(0));
             SetMaterials(go, material);
         }
 
@@ -112,7 +112,7 @@ namespace Snow.Main
         /// </summary>
         private static string[] SplitId(string id)
         {
-            string[] strArray = id.Split(new char[] { '-' });
+            string[] strArray = id.Split('-');
             if (strArray.Length != 2)
             {
                 Debug.LogError("GetPenguinGO() : " + strArray.Length);
@@ -131,7 +131,7 @@ namespace Snow.Main
         private void CheckCondition()
         {
             RaycastHit hit;
-            Singleton<Snow.Utils.AudioManager>.Instance.Landing();
+            Singleton<AudioManager>.Instance.Landing();
             this.TrailEffect.SetActive(false);
             if (this._specialAction != null)
             {
@@ -140,7 +140,7 @@ namespace Snow.Main
             hit = new RaycastHit();
             // The ray starts 0.11 above the player so it still hits a top face the player has sunk
             // into. It is 1 unit long and only colliders tagged "Block" count.
-            if (Physics.Raycast(base.transform.position + new Vector3(0f, 0.11f, 0f), Vector3.down, out hit, 1f) && hit.collider.CompareTag("Block"))
+            if (Physics.Raycast(base.transform.position + new Vector3(0f, 0.11f, 0f), Vector3.down, out hit, 1f) && hit.collider.CompareTag(Tag.Block))
             {
                 if (Singleton<GameManager>.Instance.SupportTaptic && Singleton<GameManager>.Instance.GameData.enableVib)
                 {
@@ -182,11 +182,10 @@ namespace Snow.Main
                     if (this.lastDirection != direction)
                     {
                         this.IsRotate = true;
-                        TweenCallback callback = delegate {
+                        this.CurrentChar.transform.DORotate((direction == 0) ? new Vector3(0f, 90f, 0f) : new Vector3(0f, -90f, 0f), 0.2f, RotateMode.WorldAxisAdd).OnComplete(delegate {
                             this.IsRotate = false;
                             this.PrepareNext(direction, hit);
-                        };
-                        TweenSettingsExtensions.OnComplete<Tweener>(ShortcutExtensions.DORotate(this.CurrentChar.transform, (direction == 0) ? new Vector3(0f, 90f, 0f) : new Vector3(0f, -90f, 0f), 0.2f, RotateMode.WorldAxisAdd), callback);
+                        });
                     }
                     else
                     {
@@ -208,7 +207,7 @@ namespace Snow.Main
             this.rb.useGravity = true;
             this.rb.isKinematic = false;
             this.rb.drag = this.defaultDrag;
-            Singleton<Snow.Utils.AudioManager>.Instance.Failing();
+            Singleton<AudioManager>.Instance.Failing();
             if (this.animator != null)
             {
                 this.animator.SetTrigger("Drop");
@@ -234,13 +233,12 @@ namespace Snow.Main
 
         private bool CheckPerfectHit(GameObject hitObject)
         {
-            bool flag = false;
+            bool perfect = false;
             // This is a 3D distance, so any height gap between the player and the block's origin
             // uses up part of the 0.707 radius.
-            float num = Vector3.Distance(base.transform.position, hitObject.transform.position);
-            if (num <= this._perfectLength)
+            if (Vector3.Distance(base.transform.position, hitObject.transform.position) <= this._perfectLength)
             {
-                flag = true;
+                perfect = true;
                 // perCount counts consecutive perfect landings and drops to 0 on any other scoring
                 // landing.
                 this.perCount++;
@@ -251,7 +249,7 @@ namespace Snow.Main
             {
                 this.perCount = 0;
             }
-            return flag;
+            return perfect;
         }
 
         private bool CheckQuickHit()
@@ -272,13 +270,11 @@ namespace Snow.Main
         public bool CanPerfectPosition(Vector3 destination)
         {
             RaycastHit hit = new RaycastHit();
-            if (Physics.Raycast(destination + new Vector3(0f, 0.11f, 0f), Vector3.down, out hit, 1f) && hit.collider.CompareTag("Block"))
+            if (Physics.Raycast(destination + new Vector3(0f, 0.11f, 0f), Vector3.down, out hit, 1f) && hit.collider.CompareTag(Tag.Block))
             {
-                bool flag = Singleton<BlockGenerator>.Instance.IsCurrentBlock(hit.transform.parent.gameObject);
-                if (!flag)
+                if (!Singleton<BlockGenerator>.Instance.IsCurrentBlock(hit.transform.parent.gameObject))
                 {
-                    float num2 = Vector3.Distance(destination, hit.transform.parent.position);
-                    if (num2 <= this._perfectLength)
+                    if (Vector3.Distance(destination, hit.transform.parent.position) <= this._perfectLength)
                     {
                         return true;
                     }
@@ -331,13 +327,12 @@ namespace Snow.Main
             // Faces yaw 90 for direction 0 and yaw 0 otherwise, matching the turns in
             // CheckCondition.
             this.CurrentChar.transform.rotation = Quaternion.Euler(0f, (this.lastDirection == 0) ? 90f : 0f, 0f);
-            ShortcutExtensions.DOScale(this.CurrentChar.transform, Vector3.one, 0.5f);
-            TweenCallback callback = delegate {
-                Singleton<GameManager>.Instance.IsJumping = false;
-            };
+            this.CurrentChar.transform.DOScale(Vector3.one, 0.5f);
             // currentPositon.y - 5 equals _initHeight, so the OutBounce drop lands exactly on the
             // block top.
-            TweenSettingsExtensions.OnComplete<Tweener>(TweenSettingsExtensions.SetEase<Tweener>(ShortcutExtensions.DOMoveY(base.transform, currentPositon.y - 5f, 0.5f, false), Ease.OutBounce), callback);
+            base.transform.DOMoveY(currentPositon.y - 5f, 0.5f, false).SetEase(Ease.OutBounce).OnComplete(delegate {
+                Singleton<GameManager>.Instance.IsJumping = false;
+            });
             this.rb.drag = this.defaultDrag;
             this.rb.constraints = RigidbodyConstraints.None;
         }
@@ -351,8 +346,7 @@ namespace Snow.Main
         public GameObject GetPenguinGO(string id)
         {
             // Only the character index part is used; the material part is ignored here.
-            GameObject objectToInstantiate = this.GetObject(BestHTTP.Extensions.Extensions.ToInt32(SplitId(id)[0], 0));
-            return objectToInstantiate;
+            return this.GetObject(SplitId(id)[0].ToInt32(0));
         }
 
         public void Init()
@@ -373,11 +367,11 @@ namespace Snow.Main
         /// </summary>
         private void OnTriggerEnter(Collider other)
         {
-            if (other.CompareTag("Gem"))
+            if (other.CompareTag(Tag.Gem))
             {
                 Singleton<GameManager>.Instance.DestoryGem(other.gameObject);
                 this.effectHelper.PlayCatchingEffect();
-                Singleton<Snow.Utils.AudioManager>.Instance.CatchingFish();
+                Singleton<AudioManager>.Instance.CatchingFish();
                 Singleton<GameManager>.Instance.GemPerGame++;
                 Singleton<GameManager>.Instance.IncreaseGem();
             }
@@ -411,14 +405,12 @@ namespace Snow.Main
                 // before each popup.
                 this.scoreText.transform.localPosition = this.scoreInitPosition;
                 this.scoreText.alpha = 0.66f;
-                TweenCallback callback = delegate {
-                    TweenCallback fadeCallback = delegate {
-                        this.scoreText.alpha = 0f;
-                    };
-                    TweenSettingsExtensions.OnComplete<Tweener>(ShortcutExtensions46.DOFade(this.scoreText, 0f, 0.3f), fadeCallback);
-                };
                 // Rises to local y 1.1 over 0.3 s, then fades out over 0.3 s.
-                TweenSettingsExtensions.OnComplete<Tweener>(ShortcutExtensions.DOLocalMoveY(this.scoreText.transform, 1.1f, 0.3f, false), callback);
+                this.scoreText.transform.DOLocalMoveY(1.1f, 0.3f, false).OnComplete(delegate {
+                    this.scoreText.DOFade(0f, 0.3f).OnComplete(delegate {
+                        this.scoreText.alpha = 0f;
+                    });
+                });
                 Singleton<GameManager>.Instance.Score += this.unitScore;
                 ScoreController.instance.UpdateScore();
             }
@@ -449,13 +441,13 @@ namespace Snow.Main
         {
             // Stops any running tween on the player or the model, such as the spawn drop or the
             // scale, before charging starts.
-            ShortcutExtensions.DOKill(base.transform, false);
-            ShortcutExtensions.DOKill(this.CurrentChar.transform, false);
+            base.transform.DOKill(false);
+            this.CurrentChar.transform.DOKill(false);
             // Charging starts from zero power; the value is set through JumpPower.
             this._jumpPower = 0f;
             // The player sinks 0.35 over 1.5 s while charging. The "MoveDown" id lets the tween be
             // found by id.
-            TweenSettingsExtensions.SetEase<Tweener>(TweenSettingsExtensions.SetId<Tweener>(ShortcutExtensions.DOLocalMoveY(base.transform, base.transform.position.y - 0.35f, 1.5f, false), "MoveDown"), Ease.Linear);
+            base.transform.DOLocalMoveY(base.transform.position.y - 0.35f, 1.5f, false).SetId("MoveDown").SetEase(Ease.Linear);
             this.effectHelper.ShowChargingEffect(true);
             if (this.animator != null)
             {
@@ -468,19 +460,19 @@ namespace Snow.Main
             this.effectHelper.ShowChargingEffect(false);
             this.animator.SetTrigger("Reset");
             // A zero-length tween snaps the player back to the landing height.
-            ShortcutExtensions.DOLocalMoveY(base.transform, this._initHeight, 0f, false);
+            base.transform.DOLocalMoveY(this._initHeight, 0f, false);
         }
 
         private void RotateX()
         {
             // WorldAxisAdd adds the half turn to the current rotation, so repeated calls
             // accumulate.
-            TweenSettingsExtensions.SetEase<Tweener>(ShortcutExtensions.DORotate(this.CurrentChar.transform, new Vector3(180f, 0f, 0f), 0.4f, RotateMode.WorldAxisAdd), Ease.Linear);
+            this.CurrentChar.transform.DORotate(new Vector3(180f, 0f, 0f), 0.4f, RotateMode.WorldAxisAdd).SetEase(Ease.Linear);
         }
 
         private void RotateZ()
         {
-            TweenSettingsExtensions.SetEase<Tweener>(ShortcutExtensions.DORotate(this.CurrentChar.transform, new Vector3(0f, 0f, -180f), 0.4f, RotateMode.WorldAxisAdd), Ease.Linear);
+            this.CurrentChar.transform.DORotate(new Vector3(0f, 0f, -180f), 0.4f, RotateMode.WorldAxisAdd).SetEase(Ease.Linear);
         }
 
         public void StartJump()
@@ -490,7 +482,7 @@ namespace Snow.Main
             {
                 this._specialAction.StartAction();
             }
-            ShortcutExtensions.DOScale(this.CurrentChar.transform, Vector3.one, 0.2f);
+            this.CurrentChar.transform.DOScale(Vector3.one, 0.2f);
             Vector3 nextPosition = Singleton<BlockGenerator>.Instance.NextPosition;
             // Only the heading comes from the next block. The distance is _jumpPower, so a next
             // block 3 away with power 2.5 gives a landing 0.5 short.
@@ -502,15 +494,13 @@ namespace Snow.Main
             if (this.animator != null)
             {
                 // The int overload of Range excludes the max, so JumpType is 1 to 5.
-                int integer = UnityEngine.Random.Range(1, 6);
-                this.animator.SetInteger("JumpType", integer);
+                this.animator.SetInteger("JumpType", UnityEngine.Random.Range(1, 6));
                 this.animator.SetTrigger("Jump");
             }
             this.TrailEffect.SetActive(true);
-            TweenCallback callback = new TweenCallback(this.CheckCondition);
             // One hop of height JumpStaticPower over 0.6 s, ending at _initHeight, then
             // CheckCondition.
-            TweenSettingsExtensions.SetEase<Sequence>(TweenSettingsExtensions.OnComplete<Sequence>(ShortcutExtensions.DOJump(base.transform, new Vector3(base.transform.position.x + (this.jumpOffset.x * this._jumpPower), this._initHeight, base.transform.position.z + (this.jumpOffset.z * this._jumpPower)), this.JumpStaticPower, 1, 0.6f, false), callback), Ease.Linear);
+            base.transform.DOJump(new Vector3(base.transform.position.x + (this.jumpOffset.x * this._jumpPower), this._initHeight, base.transform.position.z + (this.jumpOffset.z * this._jumpPower)), this.JumpStaticPower, 1, 0.6f, false).OnComplete(this.CheckCondition).SetEase(Ease.Linear);
         }
 
         private void Update()

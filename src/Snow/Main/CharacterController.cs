@@ -1,5 +1,7 @@
 namespace Snow.Main
 {
+    using BestHTTP.Extensions;
+    using CodeStage.AntiCheat.ObscuredTypes;
     using PathologicalGames;
     using Snow.Utils;
     using System;
@@ -62,35 +64,32 @@ namespace Snow.Main
         /// </summary>
         private Sprite GetCharImage(string id, out bool selected)
         {
-            bool flag = this.HasCharacter(id);
+            bool owned = this.HasCharacter(id);
             // The comparison goes through ObscuredString so it uses the toolkit's equality against
             // the stored active id.
-            selected = ((CodeStage.AntiCheat.ObscuredTypes.ObscuredString) id) == Singleton<GameManager>.Instance.GameData.activeCharacter;
+            selected = ((ObscuredString) id) == Singleton<GameManager>.Instance.GameData.activeCharacter;
             Sprite defaultSprite = this.defaultSprite;
             if (this._assetBundle != null)
             {
-                string[] strArray = id.Split(new char[] { '-' });
-                string name = "btn_character_" + strArray[0] + "_" + strArray[1];
-                defaultSprite = this._assetBundle.LoadAsset<Sprite>(name);
+                string[] strArray = id.Split('-');
+                defaultSprite = this._assetBundle.LoadAsset<Sprite>("btn_character_" + strArray[0] + "_" + strArray[1]);
             }
             else
             {
                 Debug.LogError("Unvail Image Load Failed!!!");
             }
-            return !flag ? this.VailImage : defaultSprite;
+            return owned ? defaultSprite : this.VailImage;
         }
 
         public string GetCharacterIdBySortIndex(int sortIndex)
         {
-            List<CodeStage.AntiCheat.ObscuredTypes.ObscuredString> shopSortList = Singleton<GameManager>.Instance.GameData.shopSortList;
             // sortIndex must be within shopSortList; out-of-range values throw.
-            return shopSortList[sortIndex];
+            return Singleton<GameManager>.Instance.GameData.shopSortList[sortIndex];
         }
 
         public bool HasCharacter(string id)
         {
-            List<CodeStage.AntiCheat.ObscuredTypes.ObscuredString> ownCharacterList = Singleton<GameManager>.Instance.GameData.ownCharacterList;
-            return ownCharacterList.Any<CodeStage.AntiCheat.ObscuredTypes.ObscuredString>(t => t == id);
+            return Singleton<GameManager>.Instance.GameData.ownCharacterList.Any(t => t == id);
         }
 
         public void HideOnlyPenguin()
@@ -134,98 +133,76 @@ namespace Snow.Main
         /// </summary>
         public void InitList()
         {
-            int childCount = this.penguinPageParent.transform.childCount;
-            if (childCount > 0)
+            if (this.penguinPageParent.transform.childCount > 0)
             {
                 // Pages and dots come from the same pool, so this clears both before anything is
                 // respawned.
                 this._cellPoolManager.DespawnAll();
             }
-            List<CodeStage.AntiCheat.ObscuredTypes.ObscuredString> ownCharacterList = Singleton<GameManager>.Instance.GameData.ownCharacterList;
-            int num2 = 0;
-            int num3 = 0;
+            List<ObscuredString> ownCharacterList = Singleton<GameManager>.Instance.GameData.ownCharacterList;
+            int pageCount = 0;
+            int startingPage = 0;
             this._penguinPageList = new List<GameObject>();
-            Transform transform = null;
-            int index = 0;
-            int count = ownCharacterList.Count;
-            while (index < count)
+            Transform page = null;
+            for (int index = 0; index < ownCharacterList.Count; index++)
             {
                 // A new page opens at every 12th owned skin: indexes 0 to 11 go on page 0, 12 to
                 // 23 on page 1.
                 if ((index % 12) == 0)
                 {
-                    transform = this._cellPoolManager.Spawn(this._penguinPagePrefab, Vector3.zero, Quaternion.identity, this.penguinPageParent.transform);
-                    this._penguinPageList.Add(transform.gameObject);
-                    num2++;
-                    this.InitPage(transform.gameObject);
+                    page = this._cellPoolManager.Spawn(this._penguinPagePrefab, Vector3.zero, Quaternion.identity, this.penguinPageParent.transform);
+                    this._penguinPageList.Add(page.gameObject);
+                    pageCount++;
+                    this.InitPage(page.gameObject);
                 }
-                CodeStage.AntiCheat.ObscuredTypes.ObscuredString id = ownCharacterList[index];
-                bool flag2 = false;
-                Sprite charImage = this.GetCharImage(id, out flag2);
-                if (flag2)
+                ObscuredString id = ownCharacterList[index];
+                Sprite charImage = this.GetCharImage(id, out bool selected);
+                if (selected)
                 {
                     // Remembers the page of the active skin so the scroller opens there. For
                     // example, 30 owned skins with the active one at index 14 give 3 pages,
                     // starting at page 1.
-                    num3 = num2 - 1;
+                    startingPage = pageCount - 1;
                 }
-                int num6 = index % 12;
-                Transform transform3 = transform.transform.GetChild(num6);
-                transform3.GetComponent<PenguinIndexCallback>().SetImage(id, charImage, flag2, true);
-                index++;
+                page.GetChild(index % 12).GetComponent<PenguinIndexCallback>().SetImage(id, charImage, selected, true);
             }
-            this._pageCount = num2;
+            this._pageCount = pageCount;
             // One dot per page, spawned under Dot, which OnPageChanged recolors.
             Transform prefab = this._cellPoolManager.prefabs["InactiveDot"];
-            int num7 = 0;
-            int num8 = this._pageCount;
-            while (num7 < num8)
+            for (int i = 0; i < this._pageCount; i++)
             {
                 this._cellPoolManager.Spawn(prefab, this.Dot.transform);
-                num7++;
             }
-            this._scrollSnapRect.startingPage = num3;
+            this._scrollSnapRect.startingPage = startingPage;
             this._scrollSnapRect.Init();
         }
 
         private void OnPageChanged(int pageNum)
         {
             Color white = Color.white;
-            Color color2 = Color.white;
-            color2.a = 0.3f;
+            Color faded = Color.white;
+            faded.a = 0.3f;
             if (this.Dot != null)
             {
-                int childCount = this.Dot.transform.childCount;
-                int index = 0;
-                int num3 = childCount;
-                while (index < num3)
+                for (int index = 0; index < this.Dot.transform.childCount; index++)
                 {
                     // The current page's dot is opaque white; the others use alpha 0.3.
-                    this.Dot.transform.GetChild(index).GetComponent<Image>().color = (index != pageNum) ? color2 : white;
-                    index++;
+                    this.Dot.transform.GetChild(index).GetComponent<Image>().color = (index != pageNum) ? faded : white;
                 }
             }
         }
 
         public void SetActive(string id)
         {
-            int childCount = this.penguinPageParent.transform.childCount;
-            int index = 0;
-            int num3 = childCount;
-            while (index < num3)
+            for (int index = 0; index < this.penguinPageParent.transform.childCount; index++)
             {
                 Transform child = this.penguinPageParent.transform.GetChild(index);
-                int num5 = child.transform.childCount;
-                int num6 = 0;
-                int num7 = num5;
-                while (num6 < num7)
+                for (int cell = 0; cell < child.childCount; cell++)
                 {
                     // Every cell gets the new id. DontRequireReceiver lets cells without a
                     // SetActive handler pass silently.
-                    child.transform.GetChild(num6).SendMessage("SetActive", id, SendMessageOptions.DontRequireReceiver);
-                    num6++;
+                    child.GetChild(cell).SendMessage("SetActive", id, SendMessageOptions.DontRequireReceiver);
                 }
-                index++;
             }
             this.ShowPenguin();
         }
@@ -241,27 +218,22 @@ namespace Snow.Main
         public void ShowPenguin()
         {
             this.CurrentPenguin.SetActive(true);
-            string id = (string) Singleton<GameManager>.Instance.GameData.activeCharacter;
-            string[] strArray = id.Split(new char[] { '-' });
+            string id = Singleton<GameManager>.Instance.GameData.activeCharacter;
+            string[] strArray = id.Split('-');
             if (strArray.Length != 2)
             {
                 Debug.LogError("GetPenguinGO() : " + strArray.Length);
-                string[] strArray3 = strArray;
-                int index = 0;
-                int length = strArray3.Length;
-                while (index < length)
+                foreach (string part in strArray)
                 {
-                    string str2 = strArray3[index];
-                    Debug.LogError("GetPenguinGO() : " + str2);
-                    index++;
+                    Debug.LogError("GetPenguinGO() : " + part);
                 }
             }
-            GameObject penguinObject = Singleton<PenguinAssetBundle>.Instance.GetPenguinObject(BestHTTP.Extensions.Extensions.ToInt32(strArray[0], 0));
-            Material material = Singleton<PenguinAssetBundle>.Instance.GetMaterial(BestHTTP.Extensions.Extensions.ToInt32(strArray[0], 0), BestHTTP.Extensions.Extensions.ToInt32(strArray[1], 0));
-            Transform transform = Instantiate<GameObject>(penguinObject).transform;
-            if (transform != null)
+            GameObject penguinObject = Singleton<PenguinAssetBundle>.Instance.GetPenguinObject(strArray[0].ToInt32(0));
+            Material material = Singleton<PenguinAssetBundle>.Instance.GetMaterial(strArray[0].ToInt32(0), strArray[1].ToInt32(0));
+            Transform model = Instantiate(penguinObject).transform;
+            if (model != null)
             {
-                BottleManager.SetMaterials(transform.gameObject, material);
+                BottleManager.SetMaterials(model.gameObject, material);
                 if ((this.CurrentPenguin != null) && (this.CurrentPenguin.transform.childCount > 0))
                 {
                     Transform child = this.CurrentPenguin.transform.GetChild(0);
@@ -270,10 +242,10 @@ namespace Snow.Main
                     child.parent = null;
                     UnityEngine.Object.Destroy(child.gameObject);
                 }
-                transform.parent = this.CurrentPenguin.transform;
-                transform.localScale = new Vector3(0.9f, 0.9f, 0.9f);
-                transform.localEulerAngles = Vector3.zero;
-                transform.localPosition = Vector3.zero;
+                model.parent = this.CurrentPenguin.transform;
+                model.localScale = new Vector3(0.9f, 0.9f, 0.9f);
+                model.localEulerAngles = Vector3.zero;
+                model.localPosition = Vector3.zero;
             }
         }
 
