@@ -68,17 +68,17 @@ namespace Snow.Main
             // The comparison goes through ObscuredString so it uses the toolkit's equality against
             // the stored active id.
             selected = ((ObscuredString) id) == Singleton<GameManager>.Instance.GameData.activeCharacter;
-            Sprite defaultSprite = this.defaultSprite;
+            Sprite ownedSprite = this.defaultSprite;
             if (this._assetBundle != null)
             {
                 string[] strArray = id.Split('-');
-                defaultSprite = this._assetBundle.LoadAsset<Sprite>("btn_character_" + strArray[0] + "_" + strArray[1]);
+                ownedSprite = this._assetBundle.LoadAsset<Sprite>("btn_character_" + strArray[0] + "_" + strArray[1]);
             }
             else
             {
                 Debug.LogError("Unvail Image Load Failed!!!");
             }
-            return owned ? defaultSprite : this.VailImage;
+            return owned ? ownedSprite : this.VailImage;
         }
 
         public string GetCharacterIdBySortIndex(int sortIndex)
